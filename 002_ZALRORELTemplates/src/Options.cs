@@ -1,0 +1,105 @@
+#nullable enable
+
+using Microsoft.VisualStudio.Settings;
+using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Shell.Settings;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Microsoft.VisualStudio.Shell;
+using System.Drawing.Design;
+using System.Windows.Forms.Design;
+
+namespace ZALRORELTemplates
+{
+    /// <summary>
+    /// Persists option properties as strings in the per-user settings store.
+    /// </summary>
+    internal class BaseOptionsModel<T>
+    {
+        ShellSettingsManager settingsManager;
+        /// <summary>
+        /// One settings collection per T, named by its full type name, so each options type keeps
+        /// its values apart.
+        /// </summary>
+        protected virtual string CollectionName { get; } = typeof(T).FullName;
+
+        public BaseOptionsModel(ShellSettingsManager settingsManager)
+        {
+            this.settingsManager = settingsManager;
+        }
+
+        public void SaveSettings()
+        {
+            WritableSettingsStore writableSettingsStore = settingsManager.GetWritableSettingsStore(SettingsScope.UserSettings);
+
+            foreach (System.Reflection.PropertyInfo setting in GetOptionProperties())
+            {
+                TypeConverter converter = TypeDescriptor.GetConverter(setting.GetType());
+                string value = converter.ConvertToString(setting.GetValue(this));
+                writableSettingsStore.SetString(CollectionName, setting.Name, value);
+            }
+        }
+
+        public void LoadSettings()
+        {
+            SettingsStore readOnlySettingsStore = settingsManager.GetReadOnlySettingsStore(SettingsScope.UserSettings);
+
+            foreach (System.Reflection.PropertyInfo setting in GetOptionProperties())
+            {
+                string value = readOnlySettingsStore.GetString(CollectionName, setting.Name);
+                TypeConverter converter = TypeDescriptor.GetConverter(setting.GetType());
+                object convertedValue = converter.ConvertFromString(value);
+                setting.SetValue(this, convertedValue);
+            }
+        }
+
+        private IEnumerable<System.Reflection.PropertyInfo> GetOptionProperties()
+        {
+            // Only properties whose type is public and serializable are stored; a string
+            // qualifies.
+            return GetType().GetProperties()
+                .Where(p => p.PropertyType.IsSerializable && p.PropertyType.IsPublic);
+        }
+    }
+
+    [ComVisible(true)]
+    public class ZALRORELOptionsPage : DialogPage
+    {
+        private BaseOptionsModel<ZALRORELOptionsPage> _model;
+
+        /// <summary>
+        /// The default value and the initializer must match, or the grid's reset command and bold
+        /// non-default marking disagree with what a fresh install starts with.
+        /// </summary>
+        [Category("Microsoft Flight Simulator 2024")]
+        [DisplayName("ZALROREL 2024 SDK Location")]
+        [Description("Path to the sdk install folder")]
+        [DefaultValue("C:\\ZALROREL 2024 SDK\\")]
+        [Editor(typeof(FolderNameEditor), typeof(UITypeEditor))]
+        public string zalrorelSdkPath { get; set; } = "C:\\ZALROREL 2024 SDK\\";
+
+        public ZALRORELOptionsPage()
+        {
+            // The settings-manager service must be obtained on the UI thread, so construction off
+            // it fails here rather than later.
+            ThreadHelper.ThrowIfNotOnUIThread();
+            IVsSettingsManager settingsManager = (IVsSettingsManager)ServiceProvider.GlobalProvider.GetService(typeof(SVsSettingsManager));
+            _model = new BaseOptionsModel<ZALRORELOptionsPage>(new ShellSettingsManager(settingsManager));
+        }
+
+        /// <summary>
+        /// Replaces the page's default storage so loading and saving go through the model.
+        /// </summary>
+        public override void LoadSettingsFromStorage()
+        {
+            _model.LoadSettings();
+        }
+
+        public override void SaveSettingsToStorage()
+        {
+            _model.SaveSettings();
+        }
+    }
+}
