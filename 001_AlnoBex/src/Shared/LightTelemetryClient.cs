@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.Json;
 
 namespace Shared
@@ -18,6 +19,26 @@ namespace Shared
             eventData["Message"] = e.Message;
             eventData["StackTrace"] = e.StackTrace;
             return eventData;
+        }
+
+        /// <summary>
+        /// Writes the event as JSON into a file of its own in the bucket folder, creating the
+        /// folder when missing. Never throws: it is called from catch blocks.
+        /// </summary>
+        public static void SendEvent(string name, Dictionary<string, object> data)
+        {
+            try
+            {
+                TelemetryEvent telemetryEvent = new TelemetryEvent { Name = name };
+                if (data != null) telemetryEvent.Data = data;
+
+                Directory.CreateDirectory(TELEMETRY_EVENT_BUCKET_PATH);
+                string fileName = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + "_" + Guid.NewGuid().ToString("N") + ".json";
+                File.WriteAllText(Path.Combine(TELEMETRY_EVENT_BUCKET_PATH, fileName), JsonSerializer.Serialize(telemetryEvent));
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>
