@@ -30,37 +30,43 @@ namespace ZALRORELTemplates
             this.settingsManager = settingsManager;
         }
 
-        public void SaveSettings()
+        public void SaveSettings(T options)
         {
             WritableSettingsStore writableSettingsStore = settingsManager.GetWritableSettingsStore(SettingsScope.UserSettings);
+            if (!writableSettingsStore.CollectionExists(CollectionName))
+                writableSettingsStore.CreateCollection(CollectionName);
 
             foreach (System.Reflection.PropertyInfo setting in GetOptionProperties())
             {
-                TypeConverter converter = TypeDescriptor.GetConverter(setting.GetType());
-                string value = converter.ConvertToString(setting.GetValue(this));
+                TypeConverter converter = TypeDescriptor.GetConverter(setting.PropertyType);
+                string value = converter.ConvertToString(setting.GetValue(options));
                 writableSettingsStore.SetString(CollectionName, setting.Name, value);
             }
         }
 
-        public void LoadSettings()
+        public void LoadSettings(T options)
         {
             SettingsStore readOnlySettingsStore = settingsManager.GetReadOnlySettingsStore(SettingsScope.UserSettings);
+            if (!readOnlySettingsStore.CollectionExists(CollectionName))
+                return;
 
             foreach (System.Reflection.PropertyInfo setting in GetOptionProperties())
             {
+                if (!readOnlySettingsStore.PropertyExists(CollectionName, setting.Name))
+                    continue;
                 string value = readOnlySettingsStore.GetString(CollectionName, setting.Name);
-                TypeConverter converter = TypeDescriptor.GetConverter(setting.GetType());
+                TypeConverter converter = TypeDescriptor.GetConverter(setting.PropertyType);
                 object convertedValue = converter.ConvertFromString(value);
-                setting.SetValue(this, convertedValue);
+                setting.SetValue(options, convertedValue);
             }
         }
 
         private IEnumerable<System.Reflection.PropertyInfo> GetOptionProperties()
         {
-            // Only properties whose type is public and serializable are stored; a string
-            // qualifies.
-            return GetType().GetProperties()
-                .Where(p => p.PropertyType.IsSerializable && p.PropertyType.IsPublic);
+            // Only writable public properties declared on T itself (not those T inherits, such as
+            // Site) whose type is public and serializable are stored; a string qualifies.
+            return typeof(T).GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)
+                .Where(p => p.CanWrite && p.PropertyType.IsSerializable && p.PropertyType.IsPublic);
         }
     }
 
@@ -94,12 +100,12 @@ namespace ZALRORELTemplates
         /// </summary>
         public override void LoadSettingsFromStorage()
         {
-            _model.LoadSettings();
+            _model.LoadSettings(this);
         }
 
         public override void SaveSettingsToStorage()
         {
-            _model.SaveSettings();
+            _model.SaveSettings(this);
         }
     }
 }
