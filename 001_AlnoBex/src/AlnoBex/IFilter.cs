@@ -1,5 +1,4 @@
 using System;
-using AsoboMisc.EditorExtension;
 using AlnoBex.Models;
 
 namespace AlnoBex

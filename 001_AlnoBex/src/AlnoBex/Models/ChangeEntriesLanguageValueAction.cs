@@ -19,8 +19,9 @@ namespace AlnoBex.Models
         public ChangeEntriesLanguageValueAction(SwapValuesDelegate swapValues, IEnumerable<EntryLanguageInfo> languageInfos, T newValue)
         {
             _SwapValues = swapValues;
-            // ToDictionary throws if the same info appears twice.
-            _AltEntriesValues = new Dictionary<EntryLanguageInfo, T>(languageInfos.ToDictionary(l => l, l => newValue));
+            // Keyed by reference, because infos of different entries with equal texts and statuses
+            // compare equal. ToDictionary throws if the same info appears twice.
+            _AltEntriesValues = languageInfos.ToDictionary(l => l, l => newValue, new AsoboMisc.ObjectReferenceEqualityComparer<EntryLanguageInfo>());
         }
 
         #region IAction Members

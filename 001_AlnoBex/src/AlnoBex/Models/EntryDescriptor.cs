@@ -826,7 +826,7 @@ namespace AlnoBex.Models
                         throw new ValidationException($"Entry already existing with id:{duplicateEntry}");
                     }
                     // commencer par enregistrer => fait par le ctor de CreateEntryAction
-                    this.Project.UndoManager.AskFor(new CreateEntryAction(this), autoExecute:false);
+                    this.Project.UndoManager.AskFor(new CreateEntryAction(this), false);
                     this._IsCreating = false;
                 }
                 else
@@ -843,7 +843,7 @@ namespace AlnoBex.Models
                     this.InsertIntoNode();
                     // modif
                     // commencer par enregistrer => fait par le ctor de ChangeEntryAction
-                    this.Project.UndoManager.RecordExecutedAction(new ChangeEntryAction(entry: this, oldEntry: this._EditionClone), autoExecute:false);
+                    this.Project.UndoManager.RecordExecutedAction(new ChangeEntryAction(targetEntry: this, updateFromEntry: this._EditionClone), false);
                     this._EditionClone = null;
                 }
                 this._IsEditing = false;

@@ -1,6 +1,4 @@
 using AsoboMisc;
-using AsoboMisc.Export;
-using AsoboMisc.Speech;
 using AsoboMisc.Undo;
 using AsoboMisc.WpfForms;
 using AsoboMisc.WpfForms.Fields;

@@ -1,5 +1,4 @@
 using AsoboMisc;
-using AsoboMisc.Speech;
 using AsoboMisc.WpfForms;
 using AlnoBex.Models;
 using Microsoft.Win32;

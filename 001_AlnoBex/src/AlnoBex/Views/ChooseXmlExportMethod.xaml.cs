@@ -1,0 +1,28 @@
+using System.Windows;
+
+namespace AlnoBex.Views
+{
+    /// <summary>
+    /// Asks whether an XML export writes the default language only or every project language.
+    /// OK gives true, Cancel false.
+    /// </summary>
+    public partial class ChooseXmlExportMethod : Window
+    {
+        public ChooseXmlExportMethod()
+        {
+            InitializeComponent();
+
+            DialogOwner.SetMainWindowOwner(this);
+        }
+
+        /// <summary>
+        /// True when the default language only is chosen, false for all languages.
+        /// </summary>
+        public bool ExportOnlyDefaultLanguage => DefaultLanguageOnlyRadioButton.IsChecked == true;
+
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+}
