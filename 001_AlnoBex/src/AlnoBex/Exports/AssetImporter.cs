@@ -409,7 +409,7 @@ namespace AlnoBex.Exports
 
         internal static bool IsDefaultTextEmpty(EntryDescriptor entry)
         {
-            return string.IsNullOrEmpty(entry.Languages[entry.Project.DefaultLanguage].Text);
+            return entry.Languages[entry.Project.DefaultLanguage].IsEmpty;
         }
 
         /// <summary>
