@@ -86,12 +86,13 @@ namespace AlnoBex.Models
         {
             var project = _EntryDescriptors.FirstOrDefault().Value?.Project;
 
-            foreach (var kv in _EntryDescriptors)
+            // Only the entries that Do changed have a snapshot to restore.
+            foreach (var kv in _EntriesAndAlternates)
             {
-                var oldEntry = _EntriesAndAlternates[kv.Key];
-                kv.Value.CopyFrom(oldEntry);
-                kv.Value.InsertIntoNode();
-                kv.Value.LocFile.SetDirty(true);
+                var entry = _EntryDescriptors[kv.Key];
+                entry.CopyFrom(kv.Value);
+                entry.InsertIntoNode();
+                entry.LocFile.SetDirty(true);
             }
 
             if (project != null && project.ForceSyncEnabled)

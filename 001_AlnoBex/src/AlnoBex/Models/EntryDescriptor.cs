@@ -156,8 +156,17 @@ namespace AlnoBex.Models
                         }
                     }
                 }
+                string oldName = this._Name;
                 if (this.SetProperty(ref this._Name, value))
                 {
+                    // The package map is keyed by name: move the key when it holds this very entry
+                    // under the old name. Clones share the LocFile and leave the map alone.
+                    var entries = this.LocFile?.Package?.EntryDescriptors;
+                    if (oldName != null && entries != null && entries.TryGetValue(oldName, out EntryDescriptor registered) && ReferenceEquals(registered, this))
+                    {
+                        entries.Remove(oldName);
+                        entries[value] = this;
+                    }
                 }
             }
         }
@@ -839,11 +848,11 @@ namespace AlnoBex.Models
                     {
                         throw new ValidationException($"Entry already existing with id:{duplicateEntry}");
                     }
-                    // nouveaux parents si le nom a changé
-                    this.InsertIntoNode();
-                    // modif
-                    // commencer par enregistrer => fait par le ctor de ChangeEntryAction
-                    this.Project.UndoManager.RecordExecutedAction(new ChangeEntryAction(targetEntry: this, updateFromEntry: this._EditionClone), false);
+                    // The edited content is applied through the action's Do, which stamps it, flags the
+                    // translations, inserts the entry into its node (new parents if the name changed) and saves.
+                    var edited = this.Clone();
+                    this.CopyFrom(this._EditionClone);
+                    this.Project.UndoManager.AskFor(new ChangeEntryAction(targetEntry: this, updateFromEntry: edited), false);
                     this._EditionClone = null;
                 }
                 this._IsEditing = false;

@@ -13,8 +13,9 @@ namespace AlnoBex.ViewModels
 		public MoveEntriesToLocFileAction(LocFileViewModel destinationLocFile, IEnumerable<EntryDescriptor> entriesToMove) 
 		{
 			// Entries already in the destination are skipped. Each value is the file the entry
-			// goes to on the next call.
-			_AlternateLocFiles = entriesToMove.Where(e => e.LocFile != destinationLocFile).ToDictionary(e => e, e => destinationLocFile);
+			// goes to on the next call. Keyed by reference, because an entry's hash changes when the
+			// move stamps it.
+			_AlternateLocFiles = entriesToMove.Where(e => e.LocFile != destinationLocFile).ToDictionary(e => e, e => destinationLocFile, new AsoboMisc.ObjectReferenceEqualityComparer<EntryDescriptor>());
 		}
 
 		bool IAction.Do()
