@@ -1,3 +1,4 @@
+using AlnoBex.Models;
 using AsoboMisc;
 
 using Microsoft.Win32;
@@ -22,7 +23,7 @@ namespace AlnoBex
 	/// </summary>
 	public partial class MainWindow : Window
 	{
-		private const string AppName = "ZALRORELLocalizationManager";
+		internal const string AppName = "ZALRORELLocalizationManager";
 
 		public MainWindow()
 		{
@@ -73,6 +74,15 @@ namespace AlnoBex
 			// Deferred through the dispatcher so Init runs after Loaded returns and the restored
 			// layout is in place.
 			this.Dispatcher.BeginInvoke(() => vm.Init());
+		}
+
+		private void EntriesGrid_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+		{
+			// The entry's loc file refuses an edit when it changed on disk (it is reloaded then).
+			if (e.Row.Item is EntryDescriptor entry && !entry.LocFile.CanBeginEdit())
+			{
+				e.Cancel = true;
+			}
 		}
 
 		#region Save/Load layouts

@@ -41,6 +41,12 @@ namespace AlnoBex
         /// The main menu: one binding per sub-menu. The window attaches them all, so the entry
         /// commands shown in the entries' context menu are handled here too.
         /// </summary>
+        /// <summary>
+        /// The window's title: the application name, then the project's name with "*" while it has
+        /// unsaved changes.
+        /// </summary>
+        public string Title => MainWindow.AppName + Project?.Title;
+
         public ObservableCollection<AppCommandBinding> CommandBindings { get; } = new ObservableCollection<AppCommandBinding>();
 
         public ObservableCollection<AppCommandBinding> EntryCommandBindings { get; } = new ObservableCollection<AppCommandBinding>();
@@ -135,7 +141,9 @@ namespace AlnoBex
             }
 
             project.SelectedLanguage = project.DefaultLanguage;
+            project.DirtyStateChanged += (s, e) => RaisePropertyChanged(nameof(Title));
             Project = project;
+            RaisePropertyChanged(nameof(Title));
         }
 
         public void Closing(object sender, CancelEventArgs e)

@@ -948,7 +948,7 @@ namespace AlnoBex
                 {
                     retValue = false;
                 }
-                else
+                else if (result == MessageBoxResult.Yes)
                 {
                     SaveLocFiles();
                     // Closing is allowed only if saving cleared the dirty state.

@@ -179,7 +179,7 @@ namespace AlnoBex.Exports
             List<string> skippedPackages = new List<string>();
             foreach ((PackageViewModel package, List<KeyValuePair<string, string>> missingStrings) in packagesWithNewIds)
             {
-                LocFileViewModel locFile = _Project.SelectALocalizationFile(package);
+                LocFileViewModel locFile = package.SelectALocalizationFile();
                 if (locFile == null)
                 {
                     skippedPackages.Add($"{package.Name} ({missingStrings.Count} new IDs)");

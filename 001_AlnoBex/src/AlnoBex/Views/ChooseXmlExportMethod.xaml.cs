@@ -16,12 +16,14 @@ namespace AlnoBex.Views
         }
 
         /// <summary>
-        /// True when the default language only is chosen, false for all languages.
+        /// True when the default language only is chosen, false for all languages. A plain value set
+        /// by OK, so that the export's worker thread can read it.
         /// </summary>
-        public bool ExportOnlyDefaultLanguage => DefaultLanguageOnlyRadioButton.IsChecked == true;
+        public bool ExportOnlyDefaultLanguage { get; private set; }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
+            ExportOnlyDefaultLanguage = DefaultLanguageOnlyRadioButton.IsChecked == true;
             DialogResult = true;
         }
     }
