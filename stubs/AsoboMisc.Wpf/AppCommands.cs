@@ -1,7 +1,7 @@
 // Replacement for AsoboMisc.AppCommands (internal library): the application's commands by name,
-// one RoutedUICommand each, with their texts and key gestures read from AppCommands.xml:
+// one RoutedUICommand each, with their texts read from AppCommands.xml:
 //   <AppCommands>
-//     <Command Name="Save" Text="Save" Gesture="Ctrl+S"/>   (Text defaults to Name, Gesture optional)
+//     <Command Name="Save" Text="Save"/>   (Text defaults to Name)
 //   </AppCommands>
 using System;
 using System.Collections.Generic;
@@ -24,8 +24,8 @@ namespace AsoboMisc
         }
 
         /// <summary>
-        /// Reads AppCommands.xml from the application folder and gives each named command its text and
-        /// gesture (a command already handed out is updated, not replaced). A missing file loads nothing:
+        /// Reads AppCommands.xml from the application folder and gives each named command its text (a
+        /// command already handed out is updated, not replaced). A missing file loads nothing:
         /// every command then shows its name.
         /// </summary>
         public void LoadCommands()
@@ -36,7 +36,6 @@ namespace AsoboMisc
                 return;
             }
 
-            var gestureConverter = new KeyGestureConverter();
             foreach (XElement element in XDocument.Load(filePath).Root.Elements("Command"))
             {
                 string name = (string)element.Attribute("Name");
@@ -47,12 +46,6 @@ namespace AsoboMisc
 
                 RoutedUICommand command = GetCommand(name);
                 command.Text = (string)element.Attribute("Text") ?? name;
-                command.InputGestures.Clear();
-                string gesture = (string)element.Attribute("Gesture");
-                if (!string.IsNullOrEmpty(gesture))
-                {
-                    command.InputGestures.Add((KeyGesture)gestureConverter.ConvertFromInvariantString(gesture));
-                }
             }
         }
 

@@ -86,7 +86,7 @@ namespace AlnoBex
             importMenu.Children.Add(new AppCommandBinding("ImportXml", (s, e) => new XmlImporter(Project).ImportFiles(), p => Project != null));
             importMenu.Children.Add(new AppCommandBinding("ImportLanguageDll", (s, e) => Project.ParseLanguageDll(), p => Project != null));
             importMenu.Children.Add(new AppCommandBinding("ParseAssets", (s, e) => AskScanSource(scanSource => Project.ParseAssets(scanSource)), p => Project != null));
-            importMenu.Children.Add(new AppCommandBinding("ConvertALMStrings", (s, e) => AskScanSource(scanSource => Project.ConvertALMStrings(scanSource)), p => Project != null));
+            importMenu.Children.Add(new AppCommandBinding("ConvertALMStrings", (s, e) => Project.ConvertALMStrings(), p => Project != null));
             CommandBindings.Add(importMenu);
 
             var exportMenu = new AppCommandBinding("ExportMenu");

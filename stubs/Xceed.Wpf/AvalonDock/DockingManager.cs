@@ -1,8 +1,9 @@
 // Stand-in for Xceed AvalonDock's DockingManager: shows its Layout (LayoutRoot > LayoutPanel >
-// LayoutAnchorablePane > LayoutAnchorable) as panes side by side with splitters between them. No floating,
-// docking by drag or auto-hide. The anchorables' contents become part of this control's tree, so they
+// LayoutAnchorablePane > LayoutAnchorable, one anchorable a pane) as panes side by side with splitters between
+// them. No nested panels, tabs, floating, docking by drag or auto-hide. The anchorables' contents become part of this control's tree, so they
 // inherit its DataContext.
 using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
@@ -52,7 +53,7 @@ namespace Xceed.Wpf.AvalonDock
                 return;
             }
             WatchElement(root);
-            Content = root.RootPanel == null ? null : Build(root.RootPanel);
+            Content = root.RootPanel == null ? null : BuildPanel(root.RootPanel);
         }
 
         private void OnLayoutPropertyChanged(object sender, PropertyChangedEventArgs e) => Render();
@@ -69,19 +70,6 @@ namespace Xceed.Wpf.AvalonDock
         {
             collection.CollectionChanged += OnLayoutCollectionChanged;
             _watchedCollections.Add(collection);
-        }
-
-        private UIElement Build(ILayoutPanelElement element)
-        {
-            switch (element)
-            {
-                case LayoutPanel panel:
-                    return BuildPanel(panel);
-                case LayoutAnchorablePane pane:
-                    return BuildPane(pane);
-                default:
-                    return new Border();
-            }
         }
 
         private UIElement BuildPanel(LayoutPanel panel)
@@ -110,7 +98,7 @@ namespace Xceed.Wpf.AvalonDock
                         splitter.Height = 5;
                     AddCell(grid, horizontal, GridLength.Auto, splitter);
                 }
-                AddCell(grid, horizontal, new GridLength(1, GridUnitType.Star), Build(child));
+                AddCell(grid, horizontal, new GridLength(1, GridUnitType.Star), BuildPane(child));
             }
             return grid;
         }
@@ -139,41 +127,24 @@ namespace Xceed.Wpf.AvalonDock
             WatchElement(pane);
             WatchCollection(pane.Children);
 
-            var anchorables = new List<LayoutAnchorable>();
-            foreach (var anchorable in pane.Children)
-            {
-                if (anchorable == null)
-                    continue;
-                WatchElement(anchorable);
-                anchorables.Add(anchorable);
-            }
-
-            if (anchorables.Count == 0)
+            LayoutAnchorable anchorable = pane.Children.FirstOrDefault();
+            if (anchorable == null)
                 return new Border();
+            WatchElement(anchorable);
 
-            if (anchorables.Count == 1)
+            var dock = new DockPanel();
+            var header = new Border
             {
-                var anchorable = anchorables[0];
-                var dock = new DockPanel();
-                var header = new Border
-                {
-                    Background = SystemColors.ControlBrush,
-                    BorderBrush = SystemColors.ControlDarkBrush,
-                    BorderThickness = new Thickness(0, 0, 0, 1),
-                    Padding = new Thickness(4, 2, 4, 2),
-                    Child = new TextBlock { Text = anchorable.Title, FontWeight = FontWeights.SemiBold },
-                };
-                DockPanel.SetDock(header, Dock.Top);
-                dock.Children.Add(header);
-                dock.Children.Add(Host(anchorable.Content));
-                return dock;
-            }
-
-            var tabs = new TabControl();
-            foreach (var anchorable in anchorables)
-                tabs.Items.Add(new TabItem { Header = anchorable.Title, Content = Host(anchorable.Content) });
-            tabs.SelectedIndex = 0;
-            return tabs;
+                Background = SystemColors.ControlBrush,
+                BorderBrush = SystemColors.ControlDarkBrush,
+                BorderThickness = new Thickness(0, 0, 0, 1),
+                Padding = new Thickness(4, 2, 4, 2),
+                Child = new TextBlock { Text = anchorable.Title, FontWeight = FontWeights.SemiBold },
+            };
+            DockPanel.SetDock(header, Dock.Top);
+            dock.Children.Add(header);
+            dock.Children.Add(Host(anchorable.Content));
+            return dock;
         }
 
         // An element is held by a Border, which lets go of it at once when emptied; any other content is

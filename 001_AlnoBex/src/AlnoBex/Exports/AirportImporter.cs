@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Linq;
 using AsoboMisc;
 using AsoboMisc.Undo;
+using AlnoBex.Models;
 using AlnoBex.ViewModels;
 using Ookii.Dialogs.Wpf;
 
@@ -40,15 +41,7 @@ namespace AlnoBex.Exports
                 return Result.Empty;
             }
 
-            string[] filePaths;
-            try
-            {
-                filePaths = Directory.GetFiles(folderPath, "*.xml", SearchOption.AllDirectories);
-            }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-            {
-                return Result.Failed($"Could not list the files of {folderPath}: {ex.Message}");
-            }
+            string[] filePaths = Directory.GetFiles(folderPath, "*.xml", SearchOption.AllDirectories);
 
             // entry name -> airport name; the first airport read for an ident is kept
             Dictionary<string, string> airportNames = new Dictionary<string, string>();
@@ -89,31 +82,33 @@ namespace AlnoBex.Exports
 
             taskPerformer.SetMessage("Creating airport entries");
             taskPerformer.ProgressSetMax(airportNames.Count, true);
-            EntryImportHelper.Counts counts = new EntryImportHelper.Counts();
-            List<string> invalidNames = new List<string>();
+            int createdCount = 0;
+            int filledCount = 0;
             using (var mergeContext = new UndoManager.MergeContext())
             {
-                foreach (KeyValuePair<string, string> airportName in airportNames.OrderBy(kvp => kvp.Key, new NaturalStringComparer()))
+                foreach (KeyValuePair<string, string> airportName in airportNames)
                 {
-                    EntryImportHelper.EOutcome outcome = EntryImportHelper.CreateOrFillEntry(locFile, airportName.Key, airportName.Value, mergeContext);
-                    counts.Add(outcome);
-                    if (outcome == EntryImportHelper.EOutcome.InvalidName)
+                    // The entry of that name is filled when the loc file's package has it, created
+                    // in locFile otherwise.
+                    EntryDescriptor existingEntry = locFile.Package.GetEntryNamed(airportName.Key);
+                    if (existingEntry == null)
                     {
-                        invalidNames.Add(airportName.Key);
+                        EntryImportHelper.CreateEntry(locFile, airportName.Key, airportName.Value, mergeContext);
+                        createdCount++;
+                    }
+                    else if (EntryImportHelper.FillEmptyDefaultText(existingEntry, airportName.Value, mergeContext))
+                    {
+                        filledCount++;
                     }
                     taskPerformer.ProgressStep();
                 }
             }
 
             string details = $"{airportNames.Count} airports found in {filePaths.Length} files of {folderPath}.";
-            details += $"\n{counts.Created} entries created in {locFile.Name}.";
-            details += $"\n{counts.Filled} existing entries given their airport name as default-language text.";
-            details += $"\n{counts.Unchanged} existing entries already had a default-language text and were left as they are.";
-            if (invalidNames.Any())
-            {
-                details += $"\n{invalidNames.Count} airports give invalid entry names and were skipped:" + EntryImportHelper.DescribeNames(invalidNames);
-            }
-            MessageBoxEx.Show(title, $"{counts.Created} entries created, {counts.Filled} filled", details);
+            details += $"\n{createdCount} entries created in {locFile.Name}.";
+            details += $"\n{filledCount} existing entries given their airport name as default-language text.";
+            details += $"\n{airportNames.Count - createdCount - filledCount} existing entries already had a default-language text and were left as they are.";
+            MessageBoxEx.Show(title, $"{createdCount} entries created, {filledCount} filled", details);
 
             return Result.Empty;
         }

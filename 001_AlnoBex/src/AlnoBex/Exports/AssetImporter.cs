@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
@@ -31,11 +30,6 @@ namespace AlnoBex.Exports
         /// _locID="some.entry.name" in any text, with optional spaces around the '='.
         /// </summary>
         static readonly Regex SourceLocIdRegex = new Regex("_locID\\s*=\\s*\"(?<id>[^\"\\r\\n]+)\"");
-
-        /// <summary>
-        /// A file whose first bytes hold a NUL byte is taken as binary and not scanned.
-        /// </summary>
-        const int BinaryProbeLength = 8000;
 
         private Project _Project;
 
@@ -71,51 +65,36 @@ namespace AlnoBex.Exports
             const string title = "Convert ALM strings";
             UiServices.SetBusyState();
 
-            List<string> unreadableFiles = new List<string>();
             int foundIdCount = 0;
             int foundTextCount = 0;
-            List<(EntryDescriptor Entry, string Text)> entriesToFill = new List<(EntryDescriptor Entry, string Text)>();
-
-            foreach (PackageViewModel package in _Project.Packages.ToList())
+            int filledCount = 0;
+            using (var mergeContext = new UndoManager.MergeContext())
             {
-                Dictionary<string, string> foundStrings = FindPackageStrings(package, includeSourceCodeScan, unreadableFiles);
-                foundIdCount += foundStrings.Count;
-                foreach (KeyValuePair<string, string> foundString in foundStrings.OrderBy(kvp => kvp.Key, new NaturalStringComparer()))
+                foreach (PackageViewModel package in _Project.Packages.ToList())
                 {
-                    if (string.IsNullOrEmpty(foundString.Value))
+                    Dictionary<string, string> foundStrings = FindPackageStrings(package, includeSourceCodeScan);
+                    foundIdCount += foundStrings.Count;
+                    foreach (KeyValuePair<string, string> foundString in foundStrings.Where(kvp => !string.IsNullOrEmpty(kvp.Value)))
                     {
-                        continue;
-                    }
-                    foundTextCount++;
-
-                    EntryDescriptor entry = package.GetEntryNamed(foundString.Key);
-                    if (entry != null && EntryImportHelper.IsDefaultTextEmpty(entry))
-                    {
-                        entriesToFill.Add((entry, foundString.Value));
+                        foundTextCount++;
+                        EntryDescriptor entry = package.GetEntryNamed(foundString.Key);
+                        if (entry != null && EntryImportHelper.FillEmptyDefaultText(entry, foundString.Value, mergeContext))
+                        {
+                            filledCount++;
+                        }
                     }
                 }
             }
 
             string details = $"{foundIdCount} localization IDs found in the assets, {foundTextCount} of them with a text.";
-            details += EntryImportHelper.DescribeUnreadableFiles(unreadableFiles);
-
-            if (!entriesToFill.Any())
+            if (filledCount == 0)
             {
                 MessageBoxEx.Show(title, "No entry to convert: no entry with an empty default-language text has a text in the assets", details);
                 return;
             }
 
-            EntryImportHelper.Counts counts = new EntryImportHelper.Counts();
-            using (var mergeContext = new UndoManager.MergeContext())
-            {
-                foreach ((EntryDescriptor entry, string text) in entriesToFill)
-                {
-                    counts.Add(EntryImportHelper.FillEmptyDefaultText(entry, text, mergeContext));
-                }
-            }
-
-            details += $"\n{counts.Filled} entries filled with their text from the assets.";
-            MessageBoxEx.Show(title, $"{counts.Filled} entries converted", details);
+            details += $"\n{filledCount} entries filled with their text from the assets.";
+            MessageBoxEx.Show(title, $"{filledCount} entries converted", details);
         }
 
         /// <summary>
@@ -127,7 +106,6 @@ namespace AlnoBex.Exports
             const string title = "Parse assets";
             UiServices.SetBusyState();
 
-            List<string> unreadableFiles = new List<string>();
             List<string> invalidIds = new List<string>();
             int foundIdCount = 0;
             int existingIdCount = 0;
@@ -135,11 +113,11 @@ namespace AlnoBex.Exports
 
             foreach (PackageViewModel package in packages)
             {
-                Dictionary<string, string> foundStrings = FindPackageStrings(package, includeSourceCodeScan, unreadableFiles);
+                Dictionary<string, string> foundStrings = FindPackageStrings(package, includeSourceCodeScan);
                 foundIdCount += foundStrings.Count;
 
                 List<KeyValuePair<string, string>> missingStrings = new List<KeyValuePair<string, string>>();
-                foreach (KeyValuePair<string, string> foundString in foundStrings.OrderBy(kvp => kvp.Key, new NaturalStringComparer()))
+                foreach (KeyValuePair<string, string> foundString in foundStrings)
                 {
                     if (package.ContainsEntryNamed(foundString.Key))
                     {
@@ -166,7 +144,6 @@ namespace AlnoBex.Exports
             {
                 details += $"\n{invalidIds.Count} IDs are not valid entry names and were skipped:" + EntryImportHelper.DescribeNames(invalidIds);
             }
-            details += EntryImportHelper.DescribeUnreadableFiles(unreadableFiles);
 
             if (!packagesWithNewIds.Any())
             {
@@ -200,41 +177,30 @@ namespace AlnoBex.Exports
                 return;
             }
 
-            EntryImportHelper.Counts counts = new EntryImportHelper.Counts();
-            List<string> createdIn = new List<string>();
+            int createdCount = 0;
             using (var mergeContext = new UndoManager.MergeContext())
             {
                 foreach ((LocFileViewModel locFile, List<KeyValuePair<string, string>> missingStrings) in targets)
                 {
-                    int createdBefore = counts.Created;
                     foreach (KeyValuePair<string, string> missingString in missingStrings)
                     {
-                        // The picked file may belong to another package, which may already hold
-                        // the name: that name is then left as it is.
-                        counts.Add(EntryImportHelper.CreateEntry(locFile, missingString.Key, missingString.Value, mergeContext));
+                        EntryImportHelper.CreateEntry(locFile, missingString.Key, missingString.Value, mergeContext);
+                        createdCount++;
                     }
-                    createdIn.Add($"{locFile.Package.Name} / {locFile.Name}: {counts.Created - createdBefore} entries");
                 }
             }
 
-            details += $"\n{counts.Created} entries created:" + EntryImportHelper.DescribeNames(createdIn);
-            if (counts.Unchanged > 0)
-            {
-                details += $"\n{counts.Unchanged} IDs were already in the package of the selected file.";
-            }
-            MessageBoxEx.Show(title, $"{counts.Created} entries created", details);
+            details += $"\n{createdCount} entries created.";
+            MessageBoxEx.Show(title, $"{createdCount} entries created", details);
         }
 
         /// <summary>
         /// The strings of one package's asset folders: each _locID with the text of its first
-        /// element that has one ("" when none has). Files that cannot be read are added to
-        /// unreadableFiles and skipped.
+        /// element that has one ("" when none has).
         /// </summary>
-        private Dictionary<string, string> FindPackageStrings(PackageViewModel package, bool includeSourceCodeScan, List<string> unreadableFiles)
+        private Dictionary<string, string> FindPackageStrings(PackageViewModel package, bool includeSourceCodeScan)
         {
             Dictionary<string, string> foundStrings = new Dictionary<string, string>();
-            // Nested asset folders reach the same file more than once.
-            HashSet<string> visitedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
             foreach (KeyValuePair<string, string> assetGroup in package.AssetGroups)
             {
@@ -244,39 +210,18 @@ namespace AlnoBex.Exports
                 }
 
                 string folderPath = Path.Combine(_Project.ProjectFolder, assetGroup.Key);
-                if (!Directory.Exists(folderPath))
+                string searchPattern = includeSourceCodeScan ? "*" : "*.xml";
+                foreach (string filePath in Directory.EnumerateFiles(folderPath, searchPattern, SearchOption.AllDirectories))
                 {
-                    continue;
-                }
-
-                List<string> files;
-                try
-                {
-                    string searchPattern = includeSourceCodeScan ? "*" : "*.xml";
-                    files = Directory.EnumerateFiles(folderPath, searchPattern, SearchOption.AllDirectories).ToList();
-                }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-                {
-                    unreadableFiles.Add($"{folderPath} ({ex.Message})");
-                    continue;
-                }
-
-                foreach (string filePath in files)
-                {
-                    if (!visitedFiles.Add(Path.GetFullPath(filePath)))
-                    {
-                        continue;
-                    }
-
                     // The extension is checked again: on Windows "*.xml" also matches longer
                     // extensions such as ".xmlx".
                     if (string.Equals(Path.GetExtension(filePath), ".xml", StringComparison.OrdinalIgnoreCase))
                     {
-                        ReadXmlFile(filePath, foundStrings, unreadableFiles);
+                        ReadXmlFile(filePath, foundStrings);
                     }
                     else if (includeSourceCodeScan)
                     {
-                        ReadSourceFile(filePath, foundStrings, unreadableFiles);
+                        ReadSourceFile(filePath, foundStrings);
                     }
                 }
             }
@@ -286,9 +231,9 @@ namespace AlnoBex.Exports
 
         /// <summary>
         /// Every element with a non-empty _locID gives that ID, with the element's own text (its
-        /// text and CDATA children, trimmed) as its text.
+        /// text and CDATA children, trimmed) as its text. A file that does not parse is skipped.
         /// </summary>
-        private static void ReadXmlFile(string filePath, Dictionary<string, string> foundStrings, List<string> unreadableFiles)
+        private static void ReadXmlFile(string filePath, Dictionary<string, string> foundStrings)
         {
             try
             {
@@ -304,48 +249,25 @@ namespace AlnoBex.Exports
                     AddFoundString(foundStrings, locId, text);
                 }
             }
-            catch (Exception ex) when (ex is XmlException || ex is IOException || ex is UnauthorizedAccessException)
+            catch (XmlException)
             {
-                unreadableFiles.Add($"{filePath} ({ex.Message})");
             }
         }
 
         /// <summary>
-        /// Each _locID="..." of a text file gives an ID without text. Binary files are passed over.
+        /// Each _locID="..." of a text file gives an ID without text.
         /// </summary>
-        private static void ReadSourceFile(string filePath, Dictionary<string, string> foundStrings, List<string> unreadableFiles)
+        private static void ReadSourceFile(string filePath, Dictionary<string, string> foundStrings)
         {
-            try
+            string content = File.ReadAllText(filePath);
+            foreach (Match match in SourceLocIdRegex.Matches(content))
             {
-                if (IsBinaryFile(filePath))
+                string locId = match.Groups["id"].Value.Trim();
+                if (!string.IsNullOrEmpty(locId))
                 {
-                    return;
-                }
-                string content = File.ReadAllText(filePath);
-                foreach (Match match in SourceLocIdRegex.Matches(content))
-                {
-                    string locId = match.Groups["id"].Value.Trim();
-                    if (!string.IsNullOrEmpty(locId))
-                    {
-                        AddFoundString(foundStrings, locId, string.Empty);
-                    }
+                    AddFoundString(foundStrings, locId, string.Empty);
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-            {
-                unreadableFiles.Add($"{filePath} ({ex.Message})");
-            }
-        }
-
-        private static bool IsBinaryFile(string filePath)
-        {
-            byte[] buffer = new byte[BinaryProbeLength];
-            int readCount;
-            using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                readCount = stream.Read(buffer, 0, buffer.Length);
-            }
-            return Array.IndexOf(buffer, (byte)0, 0, readCount) != -1;
         }
 
         /// <summary>
@@ -367,131 +289,42 @@ namespace AlnoBex.Exports
     /// </summary>
     internal static class EntryImportHelper
     {
-        internal enum EOutcome
-        {
-            Unchanged,
-            Created,
-            Filled,
-            InvalidName,
-        }
-
-        internal class Counts
-        {
-            public int Created { get; private set; }
-            public int Filled { get; private set; }
-            public int Unchanged { get; private set; }
-            public int InvalidName { get; private set; }
-
-            public void Add(EOutcome outcome)
-            {
-                switch (outcome)
-                {
-                    case EOutcome.Created:
-                        Created++;
-                        break;
-                    case EOutcome.Filled:
-                        Filled++;
-                        break;
-                    case EOutcome.InvalidName:
-                        InvalidName++;
-                        break;
-                    default:
-                        Unchanged++;
-                        break;
-                }
-            }
-        }
-
         /// <summary>
-        /// How many names a message lists before it only counts the others.
+        /// Creates the entry in locFile with defaultText as its default-language text.
         /// </summary>
-        const int MaxListedNames = 20;
-
-        internal static bool IsDefaultTextEmpty(EntryDescriptor entry)
+        internal static void CreateEntry(LocFileViewModel locFile, string name, string defaultText, UndoManager.MergeContext mergeContext)
         {
-            return entry.Languages[entry.Project.DefaultLanguage].IsEmpty;
-        }
-
-        /// <summary>
-        /// Creates the entry in locFile with defaultText as its default-language text. Unchanged
-        /// when the loc file's package already has the name.
-        /// </summary>
-        internal static EOutcome CreateEntry(LocFileViewModel locFile, string name, string defaultText, UndoManager.MergeContext mergeContext)
-        {
-            if (!EntryDescriptor.IsNameValid(name))
-            {
-                return EOutcome.InvalidName;
-            }
-            if (locFile.Package.ContainsEntryNamed(name))
-            {
-                return EOutcome.Unchanged;
-            }
-
             Project project = locFile.Project;
             EntryDescriptor newEntry = new EntryDescriptor(locFile) { Name = name };
             newEntry.Languages[project.DefaultLanguage].Text = defaultText ?? string.Empty;
             project.UndoManager.AskFor(new CreateEntryAction(newEntry), mergeContext);
-            return EOutcome.Created;
         }
 
         /// <summary>
-        /// Gives the entry defaultText as default-language text when that text is empty and
-        /// defaultText is not; Unchanged otherwise.
+        /// Gives the entry defaultText as default-language text when that text is empty; false when
+        /// nothing changed.
         /// </summary>
-        internal static EOutcome FillEmptyDefaultText(EntryDescriptor entry, string defaultText, UndoManager.MergeContext mergeContext)
+        internal static bool FillEmptyDefaultText(EntryDescriptor entry, string defaultText, UndoManager.MergeContext mergeContext)
         {
-            if (string.IsNullOrEmpty(defaultText) || !IsDefaultTextEmpty(entry))
+            Project project = entry.Project;
+            if (!entry.Languages[project.DefaultLanguage].IsEmpty)
             {
-                return EOutcome.Unchanged;
+                return false;
             }
 
-            Project project = entry.Project;
             // The edit goes to a clone, so ChangeEntryAction receives both the old and the new entry.
             EntryDescriptor changedEntry = entry.Clone();
             changedEntry.Languages[project.DefaultLanguage].Text = defaultText;
             project.UndoManager.AskFor(new ChangeEntryAction(entry, changedEntry), mergeContext);
-            return EOutcome.Filled;
+            return true;
         }
 
         /// <summary>
-        /// Fills the entry of that name when the loc file's package has it, creates it in locFile
-        /// otherwise.
-        /// </summary>
-        internal static EOutcome CreateOrFillEntry(LocFileViewModel locFile, string name, string defaultText, UndoManager.MergeContext mergeContext)
-        {
-            EntryDescriptor existingEntry = locFile.Package.GetEntryNamed(name);
-            if (existingEntry != null)
-            {
-                return FillEmptyDefaultText(existingEntry, defaultText, mergeContext);
-            }
-            return CreateEntry(locFile, name, defaultText, mergeContext);
-        }
-
-        /// <summary>
-        /// One name a line, each indented, the list cut after MaxListedNames.
+        /// One name a line, each indented.
         /// </summary>
         internal static string DescribeNames(IEnumerable<string> names)
         {
-            List<string> nameList = names.ToList();
-            StringBuilder text = new StringBuilder();
-            foreach (string name in nameList.Take(MaxListedNames))
-            {
-                text.Append("\n    ").Append(name);
-            }
-            if (nameList.Count > MaxListedNames)
-            {
-                text.Append($"\n    ... and {nameList.Count - MaxListedNames} more");
-            }
-            return text.ToString();
-        }
-
-        internal static string DescribeUnreadableFiles(List<string> unreadableFiles)
-        {
-            if (!unreadableFiles.Any())
-            {
-                return string.Empty;
-            }
-            return $"\n{unreadableFiles.Count} files could not be read and were skipped:" + DescribeNames(unreadableFiles);
+            return string.Concat(names.Select(name => "\n    " + name));
         }
     }
 }

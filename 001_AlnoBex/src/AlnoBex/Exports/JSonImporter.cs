@@ -68,20 +68,13 @@ namespace AlnoBex.Exports
                 MessageBoxEx.Show(title, "Not a valid file", $"{filePath} has no integer \"Version\" and \"Strings\" object", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            long fileVersion = (long)versionToken;
-            if (fileVersion > LocFileViewModel.CurrentFileVersion)
-            {
-                MessageBoxEx.Show(title, "File version is too recent", $"{filePath} has version {fileVersion}; this version of the application reads up to version {LocFileViewModel.CurrentFileVersion}", MessageBoxButton.OK, MessageBoxImage.Error);
-                return;
-            }
             // Older layouts are read as the loc files are: without their UUIDs before version 3.
-            int versionNumber = (int)Math.Max(0, fileVersion);
+            int versionNumber = (int)versionToken;
 
             PackageViewModel package = locFile.Package;
             HashSet<string> projectIsoCodes = new HashSet<string>(_Project.ProjectLanguages.Select(language => language.IsoCode));
             List<string> existingNames = new List<string>();
             List<string> invalidNames = new List<string>();
-            List<string> unreadableEntries = new List<string>();
             SortedSet<string> discardedLanguages = new SortedSet<string>();
             List<EntryDescriptor> newEntries = new List<EntryDescriptor>();
 
@@ -98,12 +91,7 @@ namespace AlnoBex.Exports
                     invalidNames.Add(name);
                     continue;
                 }
-                JObject entryObject = stringProperty.Value as JObject;
-                if (entryObject == null)
-                {
-                    unreadableEntries.Add($"{name} (not an object)");
-                    continue;
-                }
+                JObject entryObject = (JObject)stringProperty.Value;
 
                 // Texts in languages the project lacks are left out here and reported once,
                 // instead of one message per entry from the constructor.
@@ -119,16 +107,7 @@ namespace AlnoBex.Exports
                     }
                 }
 
-                try
-                {
-                    newEntries.Add(new EntryDescriptor(locFile, name, versionNumber, entryObject));
-                }
-                catch (Exception ex)
-                {
-                    // The constructor only reads the object: a malformed entry is reported and the
-                    // others are still imported.
-                    unreadableEntries.Add($"{name} ({ex.Message})");
-                }
+                newEntries.Add(new EntryDescriptor(locFile, name, versionNumber, entryObject));
             }
 
             int renewedIdCount = 0;
@@ -158,10 +137,6 @@ namespace AlnoBex.Exports
             if (invalidNames.Any())
             {
                 details += $"\n{invalidNames.Count} invalid entry names were skipped:" + EntryImportHelper.DescribeNames(invalidNames);
-            }
-            if (unreadableEntries.Any())
-            {
-                details += $"\n{unreadableEntries.Count} entries could not be read and were skipped:" + EntryImportHelper.DescribeNames(unreadableEntries);
             }
             if (discardedLanguages.Any())
             {

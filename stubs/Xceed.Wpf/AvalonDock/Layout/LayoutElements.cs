@@ -9,11 +9,6 @@ using System.Windows.Markup;
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
-    /// <summary>What a <see cref="LayoutPanel"/> can hold: panes and further panels.</summary>
-    public interface ILayoutPanelElement
-    {
-    }
-
     /// <summary>Common base: raises PropertyChanged when a property is set to a new value.</summary>
     public abstract class LayoutElement : INotifyPropertyChanged
     {
@@ -41,9 +36,9 @@ namespace Xceed.Wpf.AvalonDock.Layout
         }
     }
 
-    /// <summary>Panes (or panels) side by side: in columns when Horizontal, in rows when Vertical.</summary>
+    /// <summary>Panes side by side: in columns when Horizontal, in rows when Vertical.</summary>
     [ContentProperty(nameof(Children))]
-    public class LayoutPanel : LayoutElement, ILayoutPanelElement
+    public class LayoutPanel : LayoutElement
     {
         private Orientation _orientation = Orientation.Horizontal;
 
@@ -53,12 +48,12 @@ namespace Xceed.Wpf.AvalonDock.Layout
             set => SetProperty(ref _orientation, value);
         }
 
-        public ObservableCollection<ILayoutPanelElement> Children { get; } = new ObservableCollection<ILayoutPanelElement>();
+        public ObservableCollection<LayoutAnchorablePane> Children { get; } = new ObservableCollection<LayoutAnchorablePane>();
     }
 
-    /// <summary>A pane of anchorables: one is shown under its title, several as tabs.</summary>
+    /// <summary>A pane of one anchorable, shown under its title.</summary>
     [ContentProperty(nameof(Children))]
-    public class LayoutAnchorablePane : LayoutElement, ILayoutPanelElement
+    public class LayoutAnchorablePane : LayoutElement
     {
         public ObservableCollection<LayoutAnchorable> Children { get; } = new ObservableCollection<LayoutAnchorable>();
     }

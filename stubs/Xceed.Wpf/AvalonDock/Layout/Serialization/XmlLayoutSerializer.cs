@@ -5,14 +5,12 @@
 //       <LayoutAnchorablePane>
 //         <LayoutAnchorable Title="..." ContentId="..." />
 //       </LayoutAnchorablePane>
-//       <LayoutPanel Orientation="...">...</LayoutPanel>   (a nested panel, same content as RootPanel)
 //     </RootPanel>
 //   </LayoutRoot>
 // Contents are not written; on reading, each anchorable gets the content of the current layout's anchorable
-// with the same ContentId, unless the LayoutSerializationCallback handler gives another or cancels it.
+// with the same ContentId, unless the LayoutSerializationCallback handler gives another.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Controls;
@@ -21,7 +19,7 @@ using System.Xml.Linq;
 namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 {
     /// <summary>Raised for each anchorable read from a layout file.</summary>
-    public class LayoutSerializationCallbackEventArgs : CancelEventArgs
+    public class LayoutSerializationCallbackEventArgs : EventArgs
     {
         public LayoutSerializationCallbackEventArgs(LayoutAnchorable model, object previousContent)
         {
@@ -40,7 +38,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
     {
         private const string RootName = "LayoutRoot";
         private const string RootPanelName = "RootPanel";
-        private const string PanelName = "LayoutPanel";
         private const string PaneName = "LayoutAnchorablePane";
         private const string AnchorableName = "LayoutAnchorable";
 
@@ -58,8 +55,17 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
         public void Serialize(TextWriter writer)
         {
             LayoutPanel rootPanel = _manager.Layout?.RootPanel;
-            var document = new XDocument(new XElement(RootName, rootPanel == null ? null : WritePanel(RootPanelName, rootPanel)));
+            var document = new XDocument(new XElement(RootName, rootPanel == null ? null : new XElement(RootPanelName,
+                new XAttribute("Orientation", rootPanel.Orientation),
+                rootPanel.Children.Select(WritePane))));
             document.Save(writer);
+        }
+
+        private static XElement WritePane(LayoutAnchorablePane pane)
+        {
+            return new XElement(PaneName, pane.Children.Where(a => a != null).Select(a => new XElement(AnchorableName,
+                a.Title == null ? null : new XAttribute("Title", a.Title),
+                a.ContentId == null ? null : new XAttribute("ContentId", a.ContentId))));
         }
 
         /// <summary>Reads a layout file and makes it the manager's layout.</summary>
@@ -71,49 +77,16 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
                 throw new InvalidDataException($"'{filepath}' is not a layout file: its root element is not <{RootName}>.");
 
             var currentContents = new Dictionary<string, object>();
-            if (_manager.Layout?.RootPanel != null)
-                CollectContents(_manager.Layout.RootPanel, currentContents);
+            foreach (var pane in _manager.Layout?.RootPanel?.Children ?? Enumerable.Empty<LayoutAnchorablePane>())
+                foreach (var anchorable in pane.Children)
+                    if (anchorable?.ContentId != null && !currentContents.ContainsKey(anchorable.ContentId))
+                        currentContents.Add(anchorable.ContentId, anchorable.Content);
 
             var layout = new LayoutRoot();
             XElement rootPanelElement = rootElement.Element(RootPanelName);
             if (rootPanelElement != null)
                 layout.RootPanel = ReadPanel(rootPanelElement, currentContents);
             _manager.Layout = layout;
-        }
-
-        private static XElement WritePanel(string elementName, LayoutPanel panel)
-        {
-            return new XElement(elementName,
-                new XAttribute("Orientation", panel.Orientation),
-                panel.Children.Select(WritePanelChild));
-        }
-
-        private static XElement WritePanelChild(ILayoutPanelElement child)
-        {
-            switch (child)
-            {
-                case LayoutPanel panel:
-                    return WritePanel(PanelName, panel);
-                case LayoutAnchorablePane pane:
-                    return new XElement(PaneName, pane.Children.Where(a => a != null).Select(a => new XElement(AnchorableName,
-                        a.Title == null ? null : new XAttribute("Title", a.Title),
-                        a.ContentId == null ? null : new XAttribute("ContentId", a.ContentId))));
-                default:
-                    return null;
-            }
-        }
-
-        private static void CollectContents(LayoutPanel panel, Dictionary<string, object> contents)
-        {
-            foreach (var child in panel.Children)
-            {
-                if (child is LayoutPanel nested)
-                    CollectContents(nested, contents);
-                else if (child is LayoutAnchorablePane pane)
-                    foreach (var anchorable in pane.Children)
-                        if (anchorable?.ContentId != null && !contents.ContainsKey(anchorable.ContentId))
-                            contents.Add(anchorable.ContentId, anchorable.Content);
-            }
         }
 
         private LayoutPanel ReadPanel(XElement element, Dictionary<string, object> currentContents)
@@ -123,19 +96,9 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
             if (orientation != null && Enum.TryParse(orientation, true, out Orientation parsed))
                 panel.Orientation = parsed;
 
-            foreach (XElement child in element.Elements())
+            foreach (XElement child in element.Elements(PaneName))
             {
-                if (child.Name.LocalName == PanelName)
-                {
-                    panel.Children.Add(ReadPanel(child, currentContents));
-                }
-                else if (child.Name.LocalName == PaneName)
-                {
-                    LayoutAnchorablePane pane = ReadPane(child, currentContents);
-                    // A pane whose anchorables were all cancelled is left out.
-                    if (pane.Children.Count > 0)
-                        panel.Children.Add(pane);
-                }
+                panel.Children.Add(ReadPane(child, currentContents));
             }
             return panel;
         }
@@ -156,8 +119,6 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 
                 var args = new LayoutSerializationCallbackEventArgs(model, content);
                 LayoutSerializationCallback?.Invoke(this, args);
-                if (args.Cancel)
-                    continue;
 
                 model.Content = args.Content;
                 pane.Children.Add(model);
