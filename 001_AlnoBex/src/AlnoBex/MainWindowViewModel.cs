@@ -38,15 +38,15 @@ namespace AlnoBex
         }
 
         /// <summary>
-        /// The main menu: one binding per sub-menu. The window attaches them all, so the entry
-        /// commands shown in the entries' context menu are handled here too.
-        /// </summary>
-        /// <summary>
         /// The window's title: the application name, then the project's name with "*" while it has
         /// unsaved changes.
         /// </summary>
         public string Title => MainWindow.AppName + Project?.Title;
 
+        /// <summary>
+        /// The main menu: one binding per sub-menu. The window attaches them all, so the entry
+        /// commands shown in the entries' context menu are handled here too.
+        /// </summary>
         public ObservableCollection<AppCommandBinding> CommandBindings { get; } = new ObservableCollection<AppCommandBinding>();
 
         public ObservableCollection<AppCommandBinding> EntryCommandBindings { get; } = new ObservableCollection<AppCommandBinding>();

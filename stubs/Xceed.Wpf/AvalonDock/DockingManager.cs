@@ -1,7 +1,7 @@
 // Stand-in for Xceed AvalonDock's DockingManager: shows its Layout (LayoutRoot > LayoutPanel >
 // LayoutAnchorablePane > LayoutAnchorable, one anchorable a pane) as panes side by side with splitters between
-// them. No nested panels, tabs, floating, docking by drag or auto-hide. The anchorables' contents become part of this control's tree, so they
-// inherit its DataContext.
+// them. No nested panels, tabs, floating, docking by drag or auto-hide. The anchorables' contents become part
+// of this control's tree, so they inherit its DataContext.
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.Specialized;
