@@ -494,6 +494,18 @@ namespace AlnoBex.Models
             LastModifiedDate = source.LastModifiedDate;
             LastModifiedBy = source.LastModifiedBy;
             ProductionStatus = source.ProductionStatus;
+            // Values go into the infos this entry already has, so the objects that undo actions hold
+            // stay attached; LinqExtensions.CopyFrom then only adds and removes languages.
+            foreach (var language in source.Languages)
+            {
+                if (this.Languages.TryGetValue(language.Key, out EntryLanguageInfo info))
+                {
+                    info.Text = language.Value.Text;
+                    info.LocalizationStatus = language.Value.LocalizationStatus;
+                    info.VoiceStatus = language.Value.VoiceStatus;
+                    info.LastModifiedDate = language.Value.LastModifiedDate;
+                }
+            }
             bool languagesHaveChanged = LinqExtensions.CopyFrom(
                 this.Languages,
                 source.Languages,
@@ -871,6 +883,11 @@ namespace AlnoBex.Models
                     this._IsCreating = false;
                     this.Project.EntryRemoved(this);
                 }
+                else
+                {
+                    // Outside the edit, the name checks don't run and the Name setter moves the key back.
+                    this.CopyFrom(this._EditionClone);
+                }
                 this._EditionClone = null;
             }
         }
@@ -938,15 +955,14 @@ namespace AlnoBex.Models
                 iField++;
             }
             // An entry that already sits in another node (after a rename) is taken out of it
-            // first, so it is only ever listed in one node.
+            // afterwards, so it is only ever listed in one node and the pruning of the emptied old
+            // node stops at the new one.
             if(this.EntryNode != entryNode)
             {
-                if(this.EntryNode != null)
-                {
-                    this.RemoveFromNode();
-                }
+                EntryNode oldNode = this.EntryNode;
                 entryNode.Entries.Add(this);
                 this.EntryNode = entryNode;
+                oldNode?.RemoveEntry(this);
             }
             return entryNode;
         }

@@ -726,6 +726,7 @@ namespace AlnoBex.ViewModels
 
                 File.WriteAllText(FilePath, serializedFile);
                 SetDirty(false);
+                filteredEntries.ForEach(entry => entry.SetDirty(false));
                 // Updated after the write, so this editor's own save is not later seen as an
                 // outside change.
                 hasChangedProof.Update(FilePath);
