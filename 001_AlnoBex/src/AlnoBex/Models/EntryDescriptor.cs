@@ -500,10 +500,7 @@ namespace AlnoBex.Models
             {
                 if (this.Languages.TryGetValue(language.Key, out EntryLanguageInfo info))
                 {
-                    info.Text = language.Value.Text;
-                    info.LocalizationStatus = language.Value.LocalizationStatus;
-                    info.VoiceStatus = language.Value.VoiceStatus;
-                    info.LastModifiedDate = language.Value.LastModifiedDate;
+                    info.CopyFrom(language.Value);
                 }
             }
             bool languagesHaveChanged = LinqExtensions.CopyFrom(

@@ -26,10 +26,18 @@ namespace AlnoBex.Models
         {
             _Entry = entry;
             Language = source.Language;
-            _Text = source.Text;
-            _LocalizationStatus = source.LocalizationStatus;
-            _VoiceStatus = source.VoiceStatus;
-            _LastModifiedDate = source.LastModifiedDate;
+            CopyFrom(source);
+        }
+
+        /// <summary>
+        /// Takes source's text, statuses and date; the language stays.
+        /// </summary>
+        public void CopyFrom(EntryLanguageInfo source)
+        {
+            Text = source.Text;
+            LocalizationStatus = source.LocalizationStatus;
+            VoiceStatus = source.VoiceStatus;
+            LastModifiedDate = source.LastModifiedDate;
         }
 
         public LanguageDescription Language { get; }
