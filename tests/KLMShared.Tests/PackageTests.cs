@@ -23,6 +23,9 @@ namespace KLMShared.Tests
 
             string[] expected = { "Packages/Core.xml", "Packages/Last.xml", "Packages/Sub/Deep.xml", "Packages/Deeper.xml" };
             Assert.Equal(expected.Select(p => Path.Combine(folder.Path, p)), fsProject.PackageDefinitionFilePathList);
+
+            Assert.True(Package.TryReadFsProject(folder.Write("Empty.xml", "<Project/>"), out FsProject empty));
+            Assert.Empty(empty.PackageDefinitionFilePathList);
         }
 
         [Fact]

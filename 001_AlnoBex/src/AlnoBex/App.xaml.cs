@@ -100,7 +100,7 @@ namespace AlnoBex
 
             Mailer srv = new Mailer(mailServerAddress, mailServerPort);
             bool sent = srv.Send(author, mailRecipientAddresses, subject, body, attachments);
-            string msg = "!\\ Error - an exception was caught:\\n\\t" + e.Message;
+            string msg = "!\\ Error - an exception was caught:\n\t" + e.Message;
             msg += "\nRemoteTool will end. Check the file log.txt.";
 
             // The message box is shown either way; only its last line depends on whether sending

@@ -45,8 +45,10 @@ namespace KLMShared
                 }
             };
 
+            // A project without a Packages element lists no package.
             var packagesNode = fsCompoundProjectFileRoot.Element("Packages");
-            parseFilterNode(packagesNode, fsProject);
+            if (packagesNode != null)
+                parseFilterNode(packagesNode, fsProject);
 
             return true;
         }

@@ -83,7 +83,7 @@ namespace AlnoBex.Exports
         {
             if (RequestSaveFilename())
             {
-                _ProgressView = new Views.ProgressView(ExportToExcel, nodesToExport, "Exporting Assets", "Exporting Assets to Excel File");
+                _ProgressView = new Views.ProgressView(ExportToExcel, nodesToExport ?? Project.AllEntries, "Exporting Assets", "Exporting Assets to Excel File");
                 _ProgressView.ShowDialog();
             }
         }
@@ -281,7 +281,7 @@ namespace AlnoBex.Exports
                 oRange.Value2 = entries;
 
                 // draw borders for all cells
-                oRange = oWorkSheet.Range[oWorkSheet.Cells[1, 1], oWorkSheet.Cells[numEntries + 1, numColumns]] as Range;
+                oRange = oWorkSheet.Range[oWorkSheet.Cells[1, 1], oWorkSheet.Cells[TitlesRowNumber + numEntries, numColumns]] as Range;
                 oRange.Borders.LineStyle = XlLineStyle.xlContinuous;
 
                 // columns colors
@@ -471,11 +471,11 @@ namespace AlnoBex.Exports
                     ExportSheetEntries(package.Name, entriesInPackage, true);
 
                     // Cancellation is checked only after a sheet is fully written. A sheet that
-                    // has started always completes.
+                    // has started always completes; the workbook is then closed unsaved below.
                     if (sender.CancellationPending)
                     {
                         e.Cancel = true;
-                        return;
+                        break;
                     }
 
                     numPackagesDone++;
@@ -492,25 +492,25 @@ namespace AlnoBex.Exports
                 if (sender.CancellationPending)
                 {
                     e.Cancel = true;
-                    return;
                 }
             }
 
             ResetCurrentCulture();
 
-            if (newExcelFile)
+            // A cancelled export saves nothing; its workbook is only closed below.
+            if (newExcelFile && !e.Cancel)
             {
                 // xlOpenXMLWorkbook matches the .xlsx extension forced by the save dialog. An
                 // existing file is saved in place below.
                 m_oWorkbook.SaveAs(_ExcelFileName, XlFileFormat.xlOpenXMLWorkbook, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
             }
-            else
+            else if (!e.Cancel)
             {
                 m_oWorkbook.Save();
             }
 
             // Passing false prevents a second save or a save prompt, because the workbook has
-            // already been saved.
+            // already been saved or the export was cancelled.
             m_oWorkbook.Close(false);
             m_oExcelApp.Quit();
 

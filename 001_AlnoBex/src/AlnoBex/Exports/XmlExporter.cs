@@ -79,7 +79,7 @@ namespace AlnoBex.Exports
 			{
                 _ProgressView = new ProgressView(
 					(BackgroundWorker s, DoWorkEventArgs e) => this.ExportToXml(s, e),
-					nodesToExport, "Exporting Assets", "Exporting Assets to XML File");
+					nodesToExport ?? Project.AllEntries, "Exporting Assets", "Exporting Assets to XML File");
 
                 _ProgressView.ShowDialog();
 
@@ -95,7 +95,7 @@ namespace AlnoBex.Exports
 				{
 					_ProgressView = new ProgressView(
 						(BackgroundWorker s, DoWorkEventArgs e) => this.ExportAllEntriesToXml(s, e, GetTypeExportDlg.ExportOnlyDefaultLanguage),
-						nodesToExport, "Exporting Assets", "Exporting Assets to XML File");
+						nodesToExport ?? Project.AllEntries, "Exporting Assets", "Exporting Assets to XML File");
 
 					_ProgressView.ShowDialog();
 
@@ -247,11 +247,12 @@ namespace AlnoBex.Exports
 					}
 
 					string fullFilePath = System.IO.Path.Combine(_PathExportFile, _PackageName, FileName);
-					// ChangeExtension replaces anything after the last dot of the group key, so
-					// "Menu" gives Menu.xml and "A.b" gives A.xml. Keys that differ only after a
-					// dot therefore write the same file, and the later group overwrites it.
+					// The group key is the first name field, which holds no dot, so ChangeExtension
+					// only appends it: "Menu" gives Menu.xml.
 					fullFilePath = System.IO.Path.ChangeExtension(fullFilePath, ".xml");
-					SaveXmlDocument(xmlDocument, fullFilePath);
+					// A failed save has been shown to the user and leaves no file to measure.
+					if (!SaveXmlDocument(xmlDocument, fullFilePath))
+						continue;
 
 					FileInfo fileInfo = new FileInfo(fullFilePath);
 

@@ -223,7 +223,8 @@ namespace AlnoBex.Exports
             {
                 var fileInfo = new FileInfo(xmlFilePath);
                 string packageName = fileInfo.Directory.Name;
-                // A false result means an entry had an invalid comment, and it ends the import.
+                // A false result means an entry had an invalid comment or the file was not valid XML,
+                // and it ends the import.
                 if (!await ImportXmlFileForLanguageAsync(taskPerformer, xmlFilePath, packageName, defaultLanguage))
                     return false;
             }
@@ -330,7 +331,7 @@ namespace AlnoBex.Exports
                     entry.EntryDescriptor.Languages.TryGetValue(Project.DefaultLanguage, out var language) &&
                     language.Text != null)
                 {
-                    int worldCount = language.Text.Count(c => c == ' ');
+                    int worldCount = language.Text.Split().Length;
 
                     nbWordsModifiedSinceBatch += worldCount;
                     if (entry.TranslationValid)
@@ -460,8 +461,7 @@ namespace AlnoBex.Exports
                 // Stepped before parsing, so a file that fails to parse still advances the
                 // progress.
                 taskPerformer.ProgressStep();
-                // A file that is not well-formed XML is skipped without a message, and the import
-                // continues.
+                // A file that is not well-formed XML aborts the import, like an invalid comment.
                 try
                 {
                     var xmlDocument = XElement.Load(filePath);
@@ -543,8 +543,10 @@ namespace AlnoBex.Exports
                         }
                     }
                 }
-                catch (XmlException)
+                catch (XmlException e)
                 {
+                    MessageBoxEx.Show("Aborting import", $"File {filePath} is not valid XML: {e.Message}. Aborting import", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
                 }
             }
             return true;

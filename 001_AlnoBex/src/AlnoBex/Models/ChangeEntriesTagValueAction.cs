@@ -36,7 +36,7 @@ namespace AlnoBex.Models
             if (project == null)
                 return true;
 
-            // The batch notification opened here is closed before saving.
+            // The batch notification opened here is closed before saving, or on a refusal.
             project.RaiseBatchAction(true);
 
             //check if all entries files can be updated
@@ -44,6 +44,7 @@ namespace AlnoBex.Models
             {
                 if (kv.Value.SetDirty(true) == false)
                 {
+                    project.RaiseBatchAction(false);
                     return false;
                 }
             }

@@ -986,7 +986,7 @@ namespace AlnoBex.Models
 
                 if ( !existingNodes.TryGetValue(searchKey, out EntryNode entryNode) )
                 {
-                    entryNode = new EntryNode(EntryNameFields[iName], iName - 1, parent, this.LocFile, isLeaf, false);
+                    entryNode = new EntryNode(EntryNameFields[iName], iName, parent, this.LocFile, isLeaf, false);
                     existingNodes.Add(searchKey, entryNode);
                     parent.ChildNodes.Add(entryNode);
                 }
@@ -1148,6 +1148,7 @@ namespace AlnoBex.Models
             {
                 var lc = new LocalisationLanguage();
                 lc.LocalizationStatus = l.Value.LocalizationStatus.ToString();
+                lc.VoiceStatus = l.Value.VoiceStatus.ToString();
                 lc.Text = l.Value.Text;
                 model.Languages.Add(l.Value.LanguageIsoCode, lc);
             }

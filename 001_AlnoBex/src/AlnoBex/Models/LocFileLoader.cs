@@ -115,6 +115,7 @@ namespace AlnoBex.Models
                         if (string.IsNullOrEmpty(language))
                         {
                             //We'll rewrite them afterward, without bogus spaces
+                            IsDirty = true;
                             continue;
                         }
                         else if (LocFileViewModel.Package.Project.AddLanguageIfNecessary(language) == false)

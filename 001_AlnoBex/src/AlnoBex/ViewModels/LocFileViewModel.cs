@@ -448,7 +448,7 @@ namespace AlnoBex.ViewModels
                 {
                     if (!entryModifiedOutsideOfEditor.Equals(entryDeletedLocally))
                     {
-                        mergeLog.Add(new MergeLogEntry(entryDeletedLocally, EMergeStatus.EntryDeleted, EMergeStatus.EntryModified, "deleted entry " + entryDeletedLocally.Name + " was modified outside of editor"));
+                        mergeLog.Add(new MergeLogEntry(entryDeletedLocally, entryModifiedOutsideOfEditor, EMergeStatus.EntryDeleted, EMergeStatus.EntryModified, "deleted entry " + entryDeletedLocally.Name + " was modified outside of editor"));
                     }
                 }
 
@@ -607,11 +607,12 @@ namespace AlnoBex.ViewModels
                             break;
                         // entries deleted locally but modified outside : update the file content if needed 
                         case EMergeStatus.EntryDeleted: 
-                            if(logEntry.MergeAction == EMergeAction.KeepOutsideEntry)
+                            // The outside version is added; one matched by name with a new
+                            // UUID is already there as a new asset. It is cloned before
+                            // registering at the end.
+                            if(logEntry.MergeAction == EMergeAction.KeepOutsideEntry && !entriesToBeAdded.Contains(logEntry.OtherEntry))
                             {
-                                // Entry here is the base copy. It is cloned before registering at
-                                // the end.
-                                entriesToBeAdded.Add(logEntry.Entry);
+                                entriesToBeAdded.Add(logEntry.OtherEntry);
                             }
                             break;
                         // entries modified locally but deleted or modified outside  

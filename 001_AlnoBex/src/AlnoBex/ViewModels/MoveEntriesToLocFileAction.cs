@@ -9,9 +9,11 @@ namespace AlnoBex.ViewModels
 	public class MoveEntriesToLocFileAction : IAction
 	{
 		Dictionary<EntryDescriptor, LocFileViewModel> _AlternateLocFiles;
+		LocFileViewModel _DestinationLocFile;
 
 		public MoveEntriesToLocFileAction(LocFileViewModel destinationLocFile, IEnumerable<EntryDescriptor> entriesToMove) 
 		{
+			_DestinationLocFile = destinationLocFile;
 			// Entries already in the destination are skipped. Each value is the file the entry
 			// goes to on the next call. Keyed by reference, because an entry's hash changes when the
 			// move stamps it.
@@ -54,6 +56,6 @@ namespace AlnoBex.ViewModels
 			return DoTheMove(true);
 		}
 
-		string IAction.Name => $"Move Entries To Loc File {_AlternateLocFiles.Values.First().Name}";
+		string IAction.Name => $"Move Entries To Loc File {_DestinationLocFile.Name}";
 	}
 }

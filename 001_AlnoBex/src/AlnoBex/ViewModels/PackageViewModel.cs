@@ -277,9 +277,9 @@ namespace AlnoBex.ViewModels
 
 			if (dialog.ShowDialog() == true)
 			{
-				// The chosen path only has to contain the asset directory, compared
+				// The chosen path has to be inside the asset directory, compared
 				// case-insensitively.
-				if (dialog.FileName.Contains(assetDir, StringComparison.OrdinalIgnoreCase))
+				if (dialog.FileName.StartsWith(System.IO.Path.TrimEndingDirectorySeparator(System.IO.Path.GetFullPath(assetDir)) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
 				{
 					// The parent folder path, lowercased, must end in "localization". For example,
 					// <assetDir>\Maps\Localization\a.loc passes, while <assetDir>\Maps\a.loc is
