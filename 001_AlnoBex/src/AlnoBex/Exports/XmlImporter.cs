@@ -545,7 +545,7 @@ namespace AlnoBex.Exports
                 }
                 catch (XmlException e)
                 {
-                    MessageBoxEx.Show("Aborting import", $"File {filePath} is not valid XML: {e.Message}. Aborting import", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBoxEx.Show("Aborting import", $"File {filePath} is not valid XML ({e.Message}). Aborting import", MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
             }
