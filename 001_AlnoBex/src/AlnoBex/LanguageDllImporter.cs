@@ -82,34 +82,34 @@ namespace AlnoBex
                         foreach (var kp in LocalizedStrings)
                         {
                             // For example, resource id 42 becomes "LanguageDll.42".
-                            var uuid= $"LanguageDll.{kp.Key}";
+                            var entryName= $"LanguageDll.{kp.Key}";
                             EntryDescriptor ed = null;
                             // An existing entry changes only when its text for the chosen language
                             // is empty and the imported text is not, so existing translations are
                             // never overwritten.
-                            if (defaultPackage.EntryDescriptors.TryGetValue(uuid, out var lee))
+                            if (defaultPackage.EntryDescriptors.TryGetValue(entryName, out var existingEntry))
                             {
-                                if(string.IsNullOrEmpty(lee.Languages[chosenLang].Text) && !string.IsNullOrEmpty(kp.Value))
+                                if(string.IsNullOrEmpty(existingEntry.Languages[chosenLang].Text) && !string.IsNullOrEmpty(kp.Value))
                                 {
                                     // The edit goes to a clone, so ChangeEntryAction receives both
                                     // the old and the new entry.
-                                    ed = lee.Clone();
+                                    ed = existingEntry.Clone();
                                 }
                             }
                             else
                             {
                                 // New entries go into the chosen loc file; existing entries stay
                                 // where they are.
-                                ed = new EntryDescriptor(chosenLocFile) { Name = uuid };
+                                ed = new EntryDescriptor(chosenLocFile) { Name = entryName };
                             }
                             if (ed is not null)
                             {
                                 ed.Languages[chosenLang].Text = kp.Value;
-                                // lee is null only when the lookup failed, which tells a change
+                                // existingEntry is null only when the lookup failed, which tells a change
                                 // apart from a create.
-                                if (lee is not null)
+                                if (existingEntry is not null)
                                 {
-                                    Project.UndoManager.AskFor(new ChangeEntryAction(lee, ed), mc);
+                                    Project.UndoManager.AskFor(new ChangeEntryAction(existingEntry, ed), mc);
                                 }
                                 else
                                 {
@@ -164,10 +164,10 @@ namespace AlnoBex
 
             var srcDir = "..\\..\\SRC";
            
-            var tmpAbsPath = Path.Combine(srcDir, "KittyHawk\\FlightSim\\private\\fs\\src\\language\\language\\Win32\\Debug\\");
+            var languageDllFolder = Path.Combine(srcDir, "KittyHawk\\FlightSim\\private\\fs\\src\\language\\language\\Win32\\Debug\\");
             // srcDir is relative to the project folder; GetFullPath turns the result into an
             // absolute start folder.
-            dialog.InitialDirectory = Path.GetFullPath(Path.Combine(Project.ProjectFolder, tmpAbsPath));
+            dialog.InitialDirectory = Path.GetFullPath(Path.Combine(Project.ProjectFolder, languageDllFolder));
 
             var wasLanguageDllFileSet = dialog.ShowDialog();
             // Cancelling returns false, which aborts the import before anything is read.

@@ -241,22 +241,22 @@ namespace AlnoBex.Exports
                 {
                     foreach (var column in Columns)
                     {
-                        int charColumnPos = column.ColumnPos - 1;
+                        int columnIndex = column.ColumnPos - 1;
 
                         switch (column.ColumnType)
                         {
                             case EColumnType.Package: 
-                                { entries[nIndex, charColumnPos] = entry.Package.Name; break; }
+                                { entries[nIndex, columnIndex] = entry.Package.Name; break; }
                             case EColumnType.EntryName:
-                                { entries[nIndex, charColumnPos] = entry.Name; break; }
+                                { entries[nIndex, columnIndex] = entry.Name; break; }
                             case EColumnType.UniqueId:
-                                { entries[nIndex, charColumnPos] = $"{entry.UUID}"; break; }
+                                { entries[nIndex, columnIndex] = $"{entry.UUID}"; break; }
                             case EColumnType.Comment:
-                                { entries[nIndex, charColumnPos] = entry.Comment; break; }
+                                { entries[nIndex, columnIndex] = entry.Comment; break; }
                             case EColumnType.LanguageText:
                                 {
                                     string text = entry.Languages[column.Language].Text;
-                                    entries[nIndex, charColumnPos] = text;
+                                    entries[nIndex, columnIndex] = text;
                                     break;
                                 }
                             case EColumnType.Tag:
@@ -266,7 +266,7 @@ namespace AlnoBex.Exports
                                 string tagValue;
                                 if (entry.Tags.TryGetValue(tagKey, out tagValue))
                                 {
-                                    entries[nIndex, charColumnPos] = tagValue;
+                                    entries[nIndex, columnIndex] = tagValue;
                                 }
                                 break;
                         }
@@ -277,11 +277,11 @@ namespace AlnoBex.Exports
 
                 // The data block starts on the row after the titles. For example, 10 entries and 8
                 // columns fill A3:H12 in a single Value2 assignment of the whole array.
-                Range oRange = oWorkSheet.Range[oWorkSheet.Cells[TitlesRowNumber + 1, 1], oWorkSheet.Cells[TitlesRowNumber + numEntries, numColumns]] as Range;
+                Range oRange = oWorkSheet.Range[oWorkSheet.Cells[TitlesRowNumber + 1, 1], oWorkSheet.Cells[TitlesRowNumber + numEntries, numColumns]];
                 oRange.Value2 = entries;
 
                 // draw borders for all cells
-                oRange = oWorkSheet.Range[oWorkSheet.Cells[1, 1], oWorkSheet.Cells[TitlesRowNumber + numEntries, numColumns]] as Range;
+                oRange = oWorkSheet.Range[oWorkSheet.Cells[PackageNameRowNumber, 1], oWorkSheet.Cells[TitlesRowNumber + numEntries, numColumns]];
                 oRange.Borders.LineStyle = XlLineStyle.xlContinuous;
 
                 // columns colors
@@ -289,7 +289,7 @@ namespace AlnoBex.Exports
                 {
                     int columnPos = column.ColumnPos;
 
-                    oRange = oWorkSheet.Range[oWorkSheet.Cells[TitlesRowNumber + 1, columnPos], oWorkSheet.Cells[TitlesRowNumber + numEntries, columnPos]] as Range;
+                    oRange = oWorkSheet.Range[oWorkSheet.Cells[TitlesRowNumber + 1, columnPos], oWorkSheet.Cells[TitlesRowNumber + numEntries, columnPos]];
                     Range headerRange = oWorkSheet.Columns[columnPos] as Range;
                     headerRange.ColumnWidth = column.ColumnWidth;
 
@@ -301,7 +301,7 @@ namespace AlnoBex.Exports
                         (headerRange.Cells[TitlesRowNumber] as Range).Interior.Color = ((column.ColumnPos % 2 == 0) ? System.Drawing.Color.Gray : System.Drawing.Color.DimGray);
 
                         headerRange.WrapText = true;                        
-                        (headerRange.Cells[1] as Range).WrapText = false;
+                        (headerRange.Cells[PackageNameRowNumber] as Range).WrapText = false;
 
                         headerRange.AutoFit();                                               
                     }
@@ -311,7 +311,7 @@ namespace AlnoBex.Exports
                         (headerRange.Cells[TitlesRowNumber] as Range).Interior.Color = ((column.ColumnPos % 2 == 0) ? System.Drawing.Color.Gray : System.Drawing.Color.DimGray);
 
                         headerRange.WrapText = true;
-                        (headerRange.Cells[1] as Range).WrapText = false;
+                        (headerRange.Cells[PackageNameRowNumber] as Range).WrapText = false;
 
                         headerRange.AutoFit();
                     }
@@ -435,14 +435,14 @@ namespace AlnoBex.Exports
             var projectLanguages = Project.ProjectLanguages;
             // Tag columns come only from the tags present on the exported entries, with each key
             // appearing once.
-            var projectTags = nodesToExport.SelectMany(entry => entry.Tags.Keys).Distinct().ToList();
+            var exportedTags = nodesToExport.SelectMany(entry => entry.Tags.Keys).Distinct().ToList();
 
             foreach (var lang in projectLanguages)
             {
                 AddColumn(lang.IsoCode + "/" + lang.Name, EColumnType.LanguageText, LanguageColumnsWidth, lang.IsoCode, lang);
             }
            
-            foreach (var tag in projectTags)
+            foreach (var tag in exportedTags)
             {
                 AddColumn(tag, EColumnType.Tag, LanguageColumnsWidth, tag);
             }

@@ -32,7 +32,7 @@ namespace AlnoBex.Exports
         /// package already has, and invalid names, are reported and skipped. A file that cannot be
         /// read changes nothing.
         /// </summary>
-        public void ImportToJSonFile(LocFileViewModel locFile)
+        public void ImportFromJSonFile(LocFileViewModel locFile)
         {
             const string title = "JSon import";
 

@@ -48,11 +48,11 @@ namespace AlnoBex.Exports
 
 		public bool RequestSaveFolder()
 		{
-			VistaFolderBrowserDialog openFileDialog = new VistaFolderBrowserDialog();
-			if (openFileDialog.ShowDialog() != true)
+			VistaFolderBrowserDialog folderDialog = new VistaFolderBrowserDialog();
+			if (folderDialog.ShowDialog() != true)
 				return false;
 
-			_SaveFolder = openFileDialog.SelectedPath;
+			_SaveFolder = folderDialog.SelectedPath;
 			return true;
 		}
 
@@ -123,10 +123,6 @@ namespace AlnoBex.Exports
 		{
 			XElement stringElement = null;
 						
-			String loc_id = EntryDescriptor.Package.Name + "." + EntryDescriptor.Name;
-
-
-
 
 			XAttribute nameAttribute = new XAttribute("_locID", EntryDescriptor.Name);
 			
@@ -167,11 +163,11 @@ namespace AlnoBex.Exports
 			// {Comment="x"}{Locked}{TextVersion=3}.
 			string InCommentTags = string.Concat(ListTags.Select(tag => "{" + tag + "}"));
 
-			var PackageIDformat = EntryDescriptor.UUID.ToString();
+			var entryUuid = EntryDescriptor.UUID.ToString();
 				
 			// The XML comment carries the entry UUID followed by the braced tags inside a Dev
 			// CDATA block.
-			string fullCDataComment = "_locComment_text='<Cmt Name=\"Dev\"><![CDATA[" + PackageIDformat + InCommentTags + "]]></Cmt>'";
+			string fullCDataComment = "_locComment_text='<Cmt Name=\"Dev\"><![CDATA[" + entryUuid + InCommentTags + "]]></Cmt>'";
 
 			EntryLanguageInfo EntryLanguageInfo;
 
@@ -229,9 +225,9 @@ namespace AlnoBex.Exports
 			
 			// Writes one file per group into path/package and records each saved file over 400000
 			// bytes.
-			Func<LanguageDescription, string, string, IEnumerable<IGrouping<string, EntryDescriptor>>, bool> _exportToFile = (_LanguageToExport, _PathExportFile, _PackageName, firstFieldGroupedEntries) =>
+			Func<LanguageDescription, string, string, IEnumerable<IGrouping<string, EntryDescriptor>>, bool> _exportToFile = (_LanguageToExport, _ExportFolder, _PackageName, firstFieldGroupedEntries) =>
 			{
-				string folder = System.IO.Path.Combine(_PathExportFile, _PackageName);
+				string folder = System.IO.Path.Combine(_ExportFolder, _PackageName);
 				Directory.CreateDirectory(folder);
 
 				foreach (IGrouping<string, EntryDescriptor> group in firstFieldGroupedEntries)
@@ -246,7 +242,7 @@ namespace AlnoBex.Exports
 						xmlDocument.Add(stringElement);
 					}
 
-					string fullFilePath = System.IO.Path.Combine(_PathExportFile, _PackageName, FileName);
+					string fullFilePath = System.IO.Path.Combine(_ExportFolder, _PackageName, FileName);
 					// The group key is the first name field, which holds no dot, so ChangeExtension
 					// only appends it: "Menu" gives Menu.xml.
 					fullFilePath = System.IO.Path.ChangeExtension(fullFilePath, ".xml");
@@ -274,13 +270,13 @@ namespace AlnoBex.Exports
 			var groupedByPackage = toBeExported.GroupBy(entry => entry.Package);
 
 			// first let's group by package
-			foreach (var plop in groupedByPackage)
+			foreach (var packageGroup in groupedByPackage)
 			{
-				PackageViewModel packageCurrent = plop.Key;
+				PackageViewModel packageCurrent = packageGroup.Key;
 				
 				// First() throws on an entry with no name fields, so every exported entry needs at
 				// least one.
-				var firstFieldGroupedEntries = plop.GroupBy(entry => entry.EntryNameFields.First());
+				var firstFieldGroupedEntries = packageGroup.GroupBy(entry => entry.EntryNameFields.First());
 
 
 				// Export only defaultlanguage or extract by Languages
@@ -303,12 +299,12 @@ namespace AlnoBex.Exports
 		/// <summary>
 		/// Only IOException is caught and shown to the user. Other exceptions reach the caller.
 		/// </summary>
-		private bool SaveXmlDocument(XElement xlmDocument, string fileName)
+		private bool SaveXmlDocument(XElement xmlDocument, string fileName)
 		{
 			bool success = false;
 			try
 			{
-				var d = new XDocument(new XDeclaration("1.0", "UTF-8", null), xlmDocument);
+				var d = new XDocument(new XDeclaration("1.0", "UTF-8", null), xmlDocument);
 				d.Save(fileName);
 				success = true;
 			}

@@ -331,11 +331,11 @@ namespace AlnoBex.Exports
                     entry.EntryDescriptor.Languages.TryGetValue(Project.DefaultLanguage, out var language) &&
                     language.Text != null)
                 {
-                    int worldCount = language.Text.Split().Length;
+                    int wordCount = language.Text.Split().Length;
 
-                    nbWordsModifiedSinceBatch += worldCount;
+                    nbWordsModifiedSinceBatch += wordCount;
                     if (entry.TranslationValid)
-                        nbWordsModifiedButValidSinceBatch += worldCount;
+                        nbWordsModifiedButValidSinceBatch += wordCount;
                 }
             }
 
@@ -375,7 +375,6 @@ namespace AlnoBex.Exports
             report += "\n nbImportedTranslatedWords:";
             foreach (var kvp in nbImportedTranslatedWords)
             {
-                var language = kvp.Key;
                 report += $"\n\t {kvp.Key.Name}: {kvp.Value}";
             }
 
@@ -493,8 +492,7 @@ namespace AlnoBex.Exports
                                         var entriesWithSameName = Project.Packages.Select(p => p.GetEntryNamed(locId)).Where(entry => entry != null).ToList();
                                         if (entriesWithSameName.Count() == 1)
                                         {
-                                            var entryFound = entriesWithSameName.First();
-                                            correspondingEntry = EntriesReplaced[entryUUID] = entryFound;
+                                            correspondingEntry = EntriesReplaced[entryUUID] = entriesWithSameName.First();
                                         }
                                         else
                                         {
@@ -554,21 +552,21 @@ namespace AlnoBex.Exports
 
         private void AddTextForLanguage(LanguageDescription language, string translationText, EntryDescriptor correspondingEntry)
         {
-            if (!EntriesLanguageImports.TryGetValue(correspondingEntry, out var importEntries))
+            if (!EntriesLanguageImports.TryGetValue(correspondingEntry, out var importEntry))
             {
-                importEntries = new EntryImport();
-                EntriesLanguageImports.Add(correspondingEntry, importEntries);
+                importEntry = new EntryImport();
+                EntriesLanguageImports.Add(correspondingEntry, importEntry);
             }
 
             // Default-language text goes to SrcText and all others to LanguageTexts. For the same
             // entry and language, the last file read replaces earlier text.
             if (language == Project.DefaultLanguage)
             {
-                importEntries.SrcText = translationText;
+                importEntry.SrcText = translationText;
             }
             else
             {
-                importEntries.LanguageTexts[language] = translationText;
+                importEntry.LanguageTexts[language] = translationText;
             }
         }
 
@@ -583,9 +581,9 @@ namespace AlnoBex.Exports
             foreach (var kvp in perPackageNameEntries)
             {
                 var packageName = kvp.Key;
-                int nbDifferentEntryNames = kvp.Value.GroupBy(v => v.UUID).Count();
+                int nbDifferentUUIDs = kvp.Value.GroupBy(v => v.UUID).Count();
                 string text = $"Package '{packageName}' contains ";
-                text += $" {nbDifferentEntryNames} entries with invalid uuid";
+                text += $" {nbDifferentUUIDs} entries with invalid uuid";
 
                 foreach (var entry in kvp.Value)
                 {

@@ -755,7 +755,7 @@ namespace AlnoBex.ViewModels
 
         public void ImportJSonFile()
         {
-           new JSonImporter(Project).ImportToJSonFile(this);
+           new JSonImporter(Project).ImportFromJSonFile(this);
         }
 
         public void ImportAirportFiles()
