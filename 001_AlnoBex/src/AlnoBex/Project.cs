@@ -363,9 +363,6 @@ namespace AlnoBex
         /// </summary>
         public bool LoadUserSettings(string userDataFilePath, SetupData _SetupData)
         {
-            bool success = true;
-            if (success) Console.Write("ca fait moins le malin");
-
             if (!UserSettings.LoadFromFile(userDataFilePath, ref _UserSettings))
             {
                 if (UserSettings == null)
@@ -385,7 +382,7 @@ namespace AlnoBex
                 UserName = Environment.UserName ?? RequestUserName();
             }
 
-            return success;
+            return true;
         }
 
         public string UserName {  get; set; }
@@ -666,7 +663,7 @@ namespace AlnoBex
 
             int                         totalPackageGroupCount = Packages.Sum(p => p.AssetGroups.Count);
             int                         processedGroupCount = 0;
-            int                         statusIndex = 0;
+            int                         progressPercent = 0;
 
             // The same file can be reached from several asset groups when their folders nest,
             // because the search is recursive. This set makes each path register only once across
@@ -675,9 +672,9 @@ namespace AlnoBex
 
             foreach (PackageViewModel packageViewModel in Packages)
             {
-                var                     totalGroups = packageViewModel.AssetGroups.Where(kvp => !ExcludedAssetGroupTypes.Contains(kvp.Value)).Select(kvp => kvp.Key);
+                var                     scannedGroupFolders = packageViewModel.AssetGroups.Where(kvp => !ExcludedAssetGroupTypes.Contains(kvp.Value)).Select(kvp => kvp.Key);
 
-                foreach (string folderPath in totalGroups)
+                foreach (string folderPath in scannedGroupFolders)
                 {
                     string fullFolderPath = Path.Combine(ProjectFolder, folderPath);
 
@@ -718,8 +715,8 @@ namespace AlnoBex
                     processedGroupCount++;
                     // Integer percentage of groups processed. For example, 3 of 8 gives 3 * 100 /
                     // 8 = 37. The divisor counts every asset group, excluded types included.
-                    statusIndex = processedGroupCount * 100 / totalPackageGroupCount;
-                    StatusUpdated?.Invoke(this, ("parsing " + folderPath, statusIndex));
+                    progressPercent = processedGroupCount * 100 / totalPackageGroupCount;
+                    StatusUpdated?.Invoke(this, ("parsing " + folderPath, progressPercent));
                 }
 
 
@@ -752,7 +749,7 @@ namespace AlnoBex
                                                     .ToList();
 
             int                         processedGroupCount = 0;
-            int                         statusIndex = 0;
+            int                         progressPercent = 0;
 
             foreach (string folder in locFolders)
             {
@@ -770,8 +767,8 @@ namespace AlnoBex
 
                 // Computed before the increment, so the first parsed folder reports 0, and folders
                 // without a loc file do not advance the count.
-                statusIndex = processedGroupCount * 100 / locFolders.Count;
-                StatusUpdated?.Invoke(this, ("parsing " + locFilename, statusIndex));
+                progressPercent = processedGroupCount * 100 / locFolders.Count;
+                StatusUpdated?.Invoke(this, ("parsing " + locFilename, progressPercent));
 
                 PackageViewModel        packageViewModel = new PackageViewModel(this, cleanPackageName) { ExternalPackage = true } ;
                 {
@@ -899,15 +896,13 @@ namespace AlnoBex
 
         public bool SerializeProjectConfig()
         {
-            bool patch9103 = false;
-
             if (!File.Exists(ProjectFilePath))
             {
                 MessageBoxEx.Show("", "Missing project file " + ProjectFilePath);
-                return patch9103;
+                return false;
             }
 
-            return patch9103;
+            return false;
         }
 
         /// <summary>

@@ -44,8 +44,7 @@ namespace AlnoBex.Models
                 // takes a fresh snapshot.
                 var swappedEntry = kv.Value.Clone();
                 _EntriesAndAlternates[kv.Key] = swappedEntry;
-                T old;
-                _SwapValues(kv.Value, _NewValue, out old);
+                _SwapValues(kv.Value, _NewValue, out _);
                 kv.Value.SetLastModificationDateAndAuthor();
 
                 kv.Value.SetDirty(true);

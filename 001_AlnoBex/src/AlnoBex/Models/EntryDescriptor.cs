@@ -87,7 +87,7 @@ namespace AlnoBex.Models
                 {
                     if (!this.SetDirty())
                     {
-                        throw new ValidationException(string.Format("can't modify file")); // can't modify file
+                        throw new ValidationException("can't modify file"); // can't modify file
                     }
                 }
                 return true;
@@ -152,7 +152,7 @@ namespace AlnoBex.Models
                         }
                         if (!SetDirty())
                         {
-                            throw new ValidationException(string.Format("can't modify file"));
+                            throw new ValidationException("can't modify file");
                         }
                     }
                 }
@@ -739,14 +739,14 @@ namespace AlnoBex.Models
 
 
             // Languages whose info reports IsEmpty are not written at all.
-            var projectLanguages = Languages.Where(l => !l.Value.IsEmpty);
+            var nonEmptyLanguages = Languages.Where(l => !l.Value.IsEmpty);
 
-            if (projectLanguages.Any())
+            if (nonEmptyLanguages.Any())
             {
                 jSonWriter.WritePropertyName("Languages");
                 // Natural ordering on the ISO code keeps the output order stable from one save to
                 // the next.
-                var orderedLanguages = projectLanguages.OrderBy(x => x.Key.IsoCode, new NaturalStringComparer()).ToList();
+                var orderedLanguages = nonEmptyLanguages.OrderBy(x => x.Key.IsoCode, new NaturalStringComparer()).ToList();
                 jSonWriter.WriteStartObject();
                 foreach (KeyValuePair<LanguageDescription, EntryLanguageInfo> keyValuePair in orderedLanguages)
                 {
@@ -831,13 +831,13 @@ namespace AlnoBex.Models
                 // the edit can be corrected and committed again.
                 if (!this.SetDirty())
                 {
-                    throw new ValidationException(string.Format("can't modify file")); // can't modify file
+                    throw new ValidationException("can't modify file"); // can't modify file
                 }
                 if (this._IsCreating)
                 {
                     if (!IsNameValid(this.Name))
                     {
-                        throw new ValidationException(string.Format("Invalid key"));
+                        throw new ValidationException("Invalid key");
                     }
                     if (this.IsDuplicate(out string duplicateEntry))
                     {
@@ -851,7 +851,7 @@ namespace AlnoBex.Models
                 {
                     if (!IsNameValid(this.Name))
                     {
-                        throw new ValidationException(string.Format("Invalid key"));
+                        throw new ValidationException("Invalid key");
                     }
                     if (this.IsDuplicate(out string duplicateEntry))
                     {
@@ -937,14 +937,14 @@ namespace AlnoBex.Models
             // at the last segment is flagged as a leaf.
             EntryNameFields = this.Name.Split('.').ToList();
             EntryNode entryNode = null;
-            int lastFieldIndex = EntryNameFields.Count;
+            int fieldCount = EntryNameFields.Count;
             int iField = 0;
             foreach(var subNodeName in EntryNameFields)
             {
                 entryNode = parent.ChildNodes.FirstOrDefault(cn => cn.Name == subNodeName);
                 if (entryNode == null)
                 {
-                    bool isLeaf = (iField == lastFieldIndex - 1);
+                    bool isLeaf = (iField == fieldCount - 1);
                     entryNode = new EntryNode(subNodeName, iField, parent, this.LocFile, isLeaf); // subNodeName, level, <parent>
                     parent.ChildNodes.Add(entryNode);
                 }
@@ -1091,10 +1091,10 @@ namespace AlnoBex.Models
             if (this.LastModifiedBy != null)
                 hash += this.LastModifiedBy.GetHashCode();
             hash += this.ProductionStatus.GetHashCode();
-            int precHash = 0;
+            int languagesHash = 0;
             foreach (var language in this.Languages)
-                precHash += language.Value.GetHashCode();
-            return hash + precHash ;
+                languagesHash += language.Value.GetHashCode();
+            return hash + languagesHash ;
         }
 
         public string GetEntryWavFilename()

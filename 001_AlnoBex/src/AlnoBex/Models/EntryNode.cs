@@ -161,13 +161,12 @@ namespace AlnoBex.Models
         void IDropTarget.DragOver(IDropInfo dropInfo)
         {
             bool canAcceptData = DefaultDropHandler.CanAcceptData(dropInfo);
-            bool dragOverChildEntryCollection = false;
             if (canAcceptData)
             {
                 dropInfo.Effects = DragDropEffects.Move;
                 // Hovering the item's centre highlights it as the target. Otherwise an insertion
                 // marker is shown.
-                if (dropInfo.InsertPosition.HasFlag(RelativeInsertPosition.TargetItemCenter) && dragOverChildEntryCollection == false)
+                if (dropInfo.InsertPosition.HasFlag(RelativeInsertPosition.TargetItemCenter))
                 {
                     dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
                 }

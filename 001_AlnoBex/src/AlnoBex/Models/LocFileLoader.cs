@@ -134,12 +134,12 @@ namespace AlnoBex.Models
                     {
                         try
                         {
-                            var assetName = kv.Key;
+                            var modelKey = kv.Key;
                             var stringsVal = kv.Value;
 
                             // The file version goes to the descriptor. Any entry that comes out
                             // dirty makes the whole file dirty.
-                            var assetDesc = new EntryDescriptor(LocFileViewModel, model.Version, assetName, stringsVal);
+                            var assetDesc = new EntryDescriptor(LocFileViewModel, model.Version, modelKey, stringsVal);
 
                             if (kv.Value.Tags != null)
                             {
