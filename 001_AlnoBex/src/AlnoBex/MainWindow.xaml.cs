@@ -14,8 +14,6 @@ using Xceed.Wpf.AvalonDock;
 using Xceed.Wpf.AvalonDock.Layout.Serialization;
 using Xceed.Wpf.Toolkit;
 
-using static System.Net.Mime.MediaTypeNames;
-
 namespace AlnoBex
 {
 	/// <summary>
@@ -56,8 +54,7 @@ namespace AlnoBex
 				sb.AppendFormat("  Name={0}; Parameter=<<{1}>>; OriginalSource=<<{2}>> Source=<<{3}>>",
 					name, e.Parameter, e.OriginalSource, e.Source);
 				sb.AppendLine();
-				var txt = sb.ToString();
-				Logger.Instance.Log(txt);
+				Logger.Instance.Log(sb.ToString());
 			}
 			catch (Exception) { }
 		}

@@ -11,20 +11,20 @@ namespace KLMShared
         /// Collects every *.loc file under each asset group folder, recursively. Missing projects,
         /// packages or folders contribute nothing rather than failing.
         /// </summary>
-        public static List<string> GetLocFilePathList(string fsProjetFilePath)
+        public static List<string> GetLocFilePathList(string fsProjectFilePath)
         {
             List<string> locFilePathList = new List<string>();
 
-            var projectFileDirectory = Path.GetDirectoryName(fsProjetFilePath);
+            var projectFileDirectory = Path.GetDirectoryName(fsProjectFilePath);
             // Checked before the project is read, so a root path throws instead of returning an
             // empty list.
             if (projectFileDirectory is null)
             {
-                throw new Exception("Could not get directory name from path " + fsProjetFilePath);
+                throw new Exception("Could not get directory name from path " + fsProjectFilePath);
                 
             }
 
-            if (!Package.TryReadFsProject(fsProjetFilePath, out var fsProject)) return locFilePathList;
+            if (!Package.TryReadFsProject(fsProjectFilePath, out var fsProject)) return locFilePathList;
 
             foreach (var packageDefinitionFilePath in fsProject.PackageDefinitionFilePathList)
             {

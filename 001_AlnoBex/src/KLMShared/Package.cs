@@ -28,14 +28,14 @@ namespace KLMShared
             {
                 // Packages directly under a node are added before those of its sub-filters, so the
                 // list follows the document depth-first.
-                var embeddedCompounds = filterElement.Elements("Package");
-                foreach (var embeddedCompound in embeddedCompounds)
+                var packageElements = filterElement.Elements("Package");
+                foreach (var packageElement in packageElements)
                 {
-                    var embeddedCompoundRelativePath = embeddedCompound.Value;
+                    var packageRelativePath = packageElement.Value;
                     // Package text is relative to the project file folder; Path.Combine returns it
                     // unchanged when it is already rooted.
-                    var embeddedCompoundAbsPath = Path.Combine(projectFileDirectory, embeddedCompoundRelativePath);
-                    _fsProject.PackageDefinitionFilePathList.Add(embeddedCompoundAbsPath);
+                    var packageAbsPath = Path.Combine(projectFileDirectory, packageRelativePath);
+                    _fsProject.PackageDefinitionFilePathList.Add(packageAbsPath);
                 }
 
                 var subFilters = filterElement.Elements("Filter");

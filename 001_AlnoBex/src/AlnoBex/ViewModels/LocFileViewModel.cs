@@ -36,11 +36,11 @@ namespace AlnoBex.ViewModels
             CommandBindings.Add(new AppCommandBinding("ShowInExplorer", (object s, ExecutedRoutedEventArgs e) => ShowInExplorer()));
             CommandBindings.Add(new AppCommandBinding("ResolveFile", (object s, ExecutedRoutedEventArgs e) => ResolveFile(), (p) => MustResolveFile()));
 
-            var cmdImport = new AppCommandBinding("ImportExport");
-            cmdImport.Children.Add(new AppCommandBinding("ExportToExcel", (object s, ExecutedRoutedEventArgs e) => { ExportToExcel(); }));
-            cmdImport.Children.Add(new AppCommandBinding("ImportJSonFile", (object s, ExecutedRoutedEventArgs e) => { ImportJSonFile(); }));
-            cmdImport.Children.Add(new AppCommandBinding("ImportAirportFiles", (object s, ExecutedRoutedEventArgs e) => { ImportAirportFiles(); }));
-            CommandBindings.Add(cmdImport);
+            var importExportMenu = new AppCommandBinding("ImportExport");
+            importExportMenu.Children.Add(new AppCommandBinding("ExportToExcel", (object s, ExecutedRoutedEventArgs e) => { ExportToExcel(); }));
+            importExportMenu.Children.Add(new AppCommandBinding("ImportJSonFile", (object s, ExecutedRoutedEventArgs e) => { ImportJSonFile(); }));
+            importExportMenu.Children.Add(new AppCommandBinding("ImportAirportFiles", (object s, ExecutedRoutedEventArgs e) => { ImportAirportFiles(); }));
+            CommandBindings.Add(importExportMenu);
 
 
             CommandBindings.Add(new AppCommandBinding("Expand", (object s, ExecutedRoutedEventArgs e) => Expand(true), (p) => ChildNodes.Any()));
@@ -472,7 +472,6 @@ namespace AlnoBex.ViewModels
 
 
             // has current assets been modified by an external entity ?
-            var entriesModifiedLocally = new List<EntryDescriptor>();
             foreach (var currentEntryKvp in currentAssets)
             {
                 var currentEntry = currentEntryKvp.Value;
@@ -481,9 +480,7 @@ namespace AlnoBex.ViewModels
                 {
                     if (!currentEntry.Equals(baseEntry))  // entry has been modified locally ...
                     {
-                        entriesModifiedLocally.Add(currentEntry);
-
-                        var sameEntryBeenModified = true;
+                        var noRenameConflict = true;
 
                         // is its name the same ?
                         if(!currentEntry.Name.Equals(baseEntry.Name))
@@ -497,12 +494,12 @@ namespace AlnoBex.ViewModels
                                 {
                                    // it is not the same entry !!
                                    mergeLog.Add(new MergeLogEntry(currentEntry, otherEntryDescriptorWithSameName, EMergeStatus.EntryRenamed, EMergeStatus.EntryExists, $"entry {currentEntry.Name} was renamed locally, but an entry with the same name (id:{otherEntryDescriptorWithSameName.UUID})exists outside of editor"));
-                                    sameEntryBeenModified = false;
+                                    noRenameConflict = false;
                                 }
                             }
                         }
 
-                        if (sameEntryBeenModified)
+                        if (noRenameConflict)
                         {
                             //modifed ?
                             if (!otherAssets.TryGetValue(currentEntry.UUID, out var entryModifiedOutsideOfEditor))
@@ -666,9 +663,9 @@ namespace AlnoBex.ViewModels
             {
                 // The clone keeps the descriptor from otherAssets from being shared with the tree.
                 // LocFile is set before Register so the entry registers under this file.
-                var entry2 = entry.Clone();
-                entry2.LocFile = this;
-                entry2.Register();
+                var addedEntry = entry.Clone();
+                addedEntry.LocFile = this;
+                addedEntry.Register();
             }
 
             return true;
@@ -698,7 +695,7 @@ namespace AlnoBex.ViewModels
                 }
             }
 
-            var languagesToWrite = Project.ProjectLanguages.ToList().Except(languagesNotInFile).ToList();
+            var languagesToWrite = Project.ProjectLanguages.Except(languagesNotInFile).ToList();
             // sort languaguages according to iso codes
             languagesToWrite = languagesToWrite.OrderBy(x=>x.IsoCode,new NaturalStringComparer()).ToList();
 

@@ -73,36 +73,36 @@ namespace AlnoBex.ViewModels
 		/// </summary>
 		public void AddEntries(IEnumerable<EntryDescriptor>entryDescriptors)
 		{
-			var existingUUIDs = entryDescriptors.Where(ed => EntryDescriptorsByUUID.ContainsKey(ed.UUID)).ToList();
-            var existingNames = entryDescriptors.Where(ed => EntryDescriptors.ContainsKey(ed.Name)).ToList();
+			var entriesWithExistingUUID = entryDescriptors.Where(ed => EntryDescriptorsByUUID.ContainsKey(ed.UUID)).ToList();
+            var entriesWithExistingName = entryDescriptors.Where(ed => EntryDescriptors.ContainsKey(ed.Name)).ToList();
 
-            if (existingUUIDs.Concat(existingNames).Any())
+            if (entriesWithExistingUUID.Concat(entriesWithExistingName).Any())
             {
-                string uuidMessage = string.Empty;
-                if (existingUUIDs.Any()) uuidMessage += "Some entries have the same UUID. ";
-                if (existingNames.Any()) uuidMessage += "Some entries have the same Name. ";
+                string duplicateMessage = string.Empty;
+                if (entriesWithExistingUUID.Any()) duplicateMessage += "Some entries have the same UUID. ";
+                if (entriesWithExistingName.Any()) duplicateMessage += "Some entries have the same Name. ";
 
-                var reportForm = new ReportForm("Duplicate entries", $"There are duplicate entries in package {Name}. They will not be added. You must fix this!", uuidMessage);
+                var reportForm = new ReportForm("Duplicate entries", $"There are duplicate entries in package {Name}. They will not be added. You must fix this!", duplicateMessage);
 
-				foreach (var existing in existingUUIDs)
+				foreach (var duplicate in entriesWithExistingUUID)
 				{
-					var alreadyExistingEntry = EntryDescriptorsByUUID[existing.UUID];
-					reportForm.AddMessage($"Entry {existing.Name} in file {existing.LocFile.FilePath}", $"Entry UUID: {existing.UUID}", null, null);
-                    reportForm.AddMessage($"Entry {alreadyExistingEntry.Name} in file {alreadyExistingEntry.LocFile.FilePath}", $"Entry UUID: {existing.UUID}", null, null);
+					var alreadyExistingEntry = EntryDescriptorsByUUID[duplicate.UUID];
+					reportForm.AddMessage($"Entry {duplicate.Name} in file {duplicate.LocFile.FilePath}", $"Entry UUID: {duplicate.UUID}", null, null);
+                    reportForm.AddMessage($"Entry {alreadyExistingEntry.Name} in file {alreadyExistingEntry.LocFile.FilePath}", $"Entry UUID: {duplicate.UUID}", null, null);
                 }
 
-                foreach (var existing in existingNames)
+                foreach (var duplicate in entriesWithExistingName)
 				{
-					var alreadyExistingEntry = EntryDescriptors[existing.Name];
-                    reportForm.AddMessage($"Entry {existing.UUID} in file {existing.LocFile.FilePath}", existing.Name ?? "", null, null);
-                    reportForm.AddMessage($"Entry {alreadyExistingEntry.UUID} in file {alreadyExistingEntry.LocFile.FilePath}", existing.Name ?? "", null, null);
+					var alreadyExistingEntry = EntryDescriptors[duplicate.Name];
+                    reportForm.AddMessage($"Entry {duplicate.UUID} in file {duplicate.LocFile.FilePath}", duplicate.Name ?? "", null, null);
+                    reportForm.AddMessage($"Entry {alreadyExistingEntry.UUID} in file {alreadyExistingEntry.LocFile.FilePath}", duplicate.Name ?? "", null, null);
                 }
 
 
                 reportForm.AddStandardValidationCommands(MessageBoxButton.OK);
                 // Shown through the dispatcher so the dialog runs on the UI thread even when this
                 // is called from another thread.
-                bool isCanceled = Application.Current.Dispatcher.Invoke(() => !reportForm.ShowDialog().Canceled);
+                Application.Current.Dispatcher.Invoke(() => reportForm.ShowDialog());
             }
             else
             {
@@ -284,8 +284,8 @@ namespace AlnoBex.ViewModels
 					// The parent folder path, lowercased, must end in "localization". For example,
 					// <assetDir>\Maps\Localization\a.loc passes, while <assetDir>\Maps\a.loc is
 					// rejected.
-					var locName = System.IO.Path.GetDirectoryName(dialog.FileName).ToLower();
-					if (!locName.EndsWith(@"localization"))
+					var parentFolder = System.IO.Path.GetDirectoryName(dialog.FileName).ToLower();
+					if (!parentFolder.EndsWith(@"localization"))
 					{
 						MessageBoxEx.Show("Error", "Wrong path", "loc file must be under 'Localization' folder",
 							MessageBoxButton.OK, MessageBoxImage.Error

@@ -345,7 +345,7 @@ namespace KLMShared.LocFile
             if (!string.IsNullOrEmpty(LocalizationStatus))
             {
                 writer.WritePropertyName("LocalizationStatus");
-                writer.WriteValue(LocalizationStatus.ToString());
+                writer.WriteValue(LocalizationStatus);
             }
 
             // Localisation File > Strings > "xx" > Translation > "fr-FR" > VoiceStatus
@@ -354,7 +354,7 @@ namespace KLMShared.LocFile
                 // Reached only for a non-empty status other than "NoWave"; that value is left out
                 // as if it were unset.
                 writer.WritePropertyName("VoiceStatus");
-                writer.WriteValue(VoiceStatus.ToString());
+                writer.WriteValue(VoiceStatus);
             }
 
             // Localisation File > Strings > "xx" > Translation > "fr-FR" > LastModifiedDate
